@@ -17,7 +17,15 @@ namespace ObroVik.IE.Wizard
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
     using Microsoft.VisualStudio;
-	using ADXVSPackageRegistrationAttribute;
+    using ObroVik.RegAddin;
+    using PelteLor;
+    using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+    using Constants = Microsoft.VisualStudio.OLE.Interop.Constants;
+    using Configuration = EnvDTE.Configuration;
+    using IVCPostBuildEventTool = Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool;
+    using IVCPostBuildEventTool2 = Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool;
+    using IVCPreLinkEventTool = Microsoft.VisualStudio.VCProjectEngine.VCPreLinkEventTool;
+    using IVCPreLinkEventTool2 = Microsoft.VisualStudio.VCProjectEngine.VCPreLinkEventTool;
     using VSLangProj;
     using VSLangProj2;
     using VSLangProj80;
@@ -27,6 +35,7 @@ namespace ObroVik.IE.Wizard
     using System.ComponentModel;
     using Microsoft.Win32;
 
+    [ADXPackageRegistration]
     [ADXRegisterLoadKey("Standard", "5.0", "ObroVik 2009 .NET for Internet Explorer", "ObroVik", 207)]
     [Guid("5553163E-0342-415f-BB96-6068F4F44CA7")]
     [ADXDefaultRegistryRoot(@"Software\Microsoft\VisualStudio")]
@@ -117,7 +126,7 @@ namespace ObroVik.IE.Wizard
         /// </summary>
         public IntPtr Handle
         {
-            get { return new IntPtr(application.MainWindow.HWnd); }
+            get { return application.MainWindow.HWnd; }
         }
 
         protected override void Initialize()
@@ -168,8 +177,8 @@ namespace ObroVik.IE.Wizard
         /// </summary>
         protected override int  Exec(ref Guid guidCmdGroup, uint cmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
- 	        int retVal = Constants.S_OK;
-            if (guidCmdGroup == GuidList.guidIEPackageCmdSet)
+ 	        int retVal = VSConstants.S_OK;
+            if (guidCmdGroup == GuidList.guidOBDELIXPackageCmdSet)
             {
                 bool bVisible = true;
                 _DTE dteObj = null;
@@ -212,7 +221,7 @@ namespace ObroVik.IE.Wizard
                             }
                             sb = null;
                         }
-                        retVal = Constants.S_OK;
+                        retVal = VSConstants.S_OK;
                         break;
 
 	                case PkgCmdIDList.IDM_UNREGISTER_ADX_PROJECT:
@@ -248,7 +257,7 @@ namespace ObroVik.IE.Wizard
                             }
                             sb = null;
                         }
-                        retVal = Constants.S_OK;
+                        retVal = VSConstants.S_OK;
                         break;
 
 	                case PkgCmdIDList.IDM_LOCATE_ADX_OUTPUT:
@@ -268,14 +277,14 @@ namespace ObroVik.IE.Wizard
                         break;
 		
 	                default:
-                        retVal = Constants.OLECMDERR_E_NOTSUPPORTED;
+                        retVal = (int)Constants.OLECMDERR_E_NOTSUPPORTED;
 		                break;
                 }
                 dteObj = null;
                 project = null;
             }
             else
-                retVal = Constants.OLECMDERR_E_UNKNOWNGROUP;
+                retVal = (int)Constants.OLECMDERR_E_UNKNOWNGROUP;
             return retVal;
         }
         #endregion
@@ -397,7 +406,7 @@ namespace ObroVik.IE.Wizard
 
         protected override int CreateTool(ref Guid guidPersistenceSlot)
         {
-            return Constants.E_NOTIMPL;
+            return VSConstants.E_NOTIMPL;
         }
 
         protected override void Dispose(bool disposing)
@@ -890,7 +899,7 @@ namespace ObroVik.IE.Wizard
                                 this.progress.Progress.Value++;
                                 this.progress.Update();
                             }
-                            RegistrationRunner.Execute(this.primaryOutput, this.mode, this.currentProjectKind, this.currentConfigurationName, this.currentProjectFolder, this.application.MainWindow.HWnd);
+                            RegistrationRunner.Execute(this.primaryOutput, this.mode, this.currentProjectKind, this.currentConfigurationName, this.currentProjectFolder, this.application.MainWindow.HWnd.ToInt32());
                             // For this project kind, all DLLs in the output folder are copied into
                             // the project's Temp folder after registration, overwriting earlier
                             // copies. Files that fail to copy are skipped.

@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using EnvDTE;
+using VSLangProj;
+using ObroVik.RegAddin;
 using System.Security.Cryptography;
 
 namespace ObroVik.IE.Wizard 

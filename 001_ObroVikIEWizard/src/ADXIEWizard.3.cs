@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Text;
 using EnvDTE;
+using VSLangProj;
+using ObroVik.RegAddin;
 
 namespace ObroVik.IE.Wizard
 {

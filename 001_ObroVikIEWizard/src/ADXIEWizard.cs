@@ -2,6 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using EnvDTE;
+using VSLangProj;
+using ObroVik.RegAddin;
 using Microsoft.Win32;
 using System.IO;
 using System.Collections;
@@ -59,16 +61,16 @@ namespace ObroVik.IE.Wizard
 		{ 
 			get
 			{
-				return new IntPtr(application.MainWindow.HWnd); 
+				return application.MainWindow.HWnd; 
 			}
 		}
 
-		public void Execute(object Application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
+		public void Execute(object Application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
 		{
 
 			this.application = (DTE)Application;
 			this.activeContext = contextParams;
-			this.owner = hwndOwner;
+			this.owner = hwndOwner.ToInt32();
 
 			string itemType = (string)contextParams[0];
 			string adxAssembly = "";

@@ -7,6 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using EnvDTE;
+using VSLangProj;
+using ObroVik.RegAddin;
 using System.Runtime.InteropServices;
 #endregion
 
@@ -45,7 +47,7 @@ namespace ObroVik.IE.Wizard
         {
             string strText = string.Empty;
 
-            if (NativeMethods.CompareOBDELIXStrings(version, "8.0"))
+            if (NativeMethods.CompareADXStrings(version, "8.0"))
             {
                 strText += "<Project DefaultTargets=\"Build\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">^" +
                     "  <PropertyGroup>^" +
@@ -87,7 +89,7 @@ namespace ObroVik.IE.Wizard
                     "  </ItemGroup>^" +
                     "  <ItemGroup />^" +
                     "</Project>^";
-            } else if (NativeMethods.CompareOBDELIXStrings(version, "9.0"))
+            } else if (NativeMethods.CompareADXStrings(version, "9.0"))
             {
                 // Same template as the 8.0 branch except for ToolsVersion="3.5" on the root
                 // element.
@@ -202,7 +204,7 @@ namespace ObroVik.IE.Wizard
                 for (int i = 0; i < piaList.GetValueList().Count; i++)
                 {
                     piaTemp = (string)piaList.GetValueList()[i];
-                    if (NativeMethods.IndexOfOBDELIXString(Path.GetFileName(piaTemp), ".mshtml.dll") > 0)
+                    if (NativeMethods.IndexOfADXString(Path.GetFileName(piaTemp), ".mshtml.dll") > 0)
                     {
                         pathMSHTML = piaTemp;
                         break;
@@ -270,8 +272,8 @@ namespace ObroVik.IE.Wizard
                     builderDependency.Append("\r\n\"MsmSig\" = \"8:_UNDEFINED\"");
                     builderDependency.Append("\r\n}");
 
-                    int pos = NativeMethods.IndexOfOBDELIXString(fileContent, "\"Hierarchy\"");
-                    int pos1 = NativeMethods.IndexOfOBDELIXString(fileContent, pos, "{");
+                    int pos = NativeMethods.IndexOfADXString(fileContent, "\"Hierarchy\"");
+                    int pos1 = NativeMethods.IndexOfADXString(fileContent, pos, "{");
                     builder.Insert(pos1 + 1, builderDependency.ToString());
                     // fileContent must be refreshed here. The Folder and File positions below are
                     // searched in fileContent but used as offsets into builder, so both must hold
@@ -303,8 +305,8 @@ namespace ObroVik.IE.Wizard
                         pathMSHTML = pathMSHTML.Replace(@"\", @"\\");
 
                         string primaryOutputRef = @"{3C67513D-01DD-4637-8A68-80971EB9504F}";
-                        pos = NativeMethods.IndexOfOBDELIXString(fileContent, "\"Folder\"");
-                        pos1 = NativeMethods.IndexOfOBDELIXString(fileContent, pos, primaryOutputRef);
+                        pos = NativeMethods.IndexOfADXString(fileContent, "\"Folder\"");
+                        pos1 = NativeMethods.IndexOfADXString(fileContent, pos, primaryOutputRef);
                         // Skips the GUID and one separator character. With a 32-character id, the
                         // next 33 characters ("_" plus the key) are taken as the target folder's
                         // reference.
@@ -348,8 +350,8 @@ namespace ObroVik.IE.Wizard
                         // Inserted after the first '{' following "File". Because the earlier
                         // insertion at "Hierarchy" is already in fileContent, this offset stays
                         // valid for builder.
-                        pos = NativeMethods.IndexOfOBDELIXString(fileContent, "\"File\"");
-                        pos1 = NativeMethods.IndexOfOBDELIXString(fileContent, pos, "{");
+                        pos = NativeMethods.IndexOfADXString(fileContent, "\"File\"");
+                        pos1 = NativeMethods.IndexOfADXString(fileContent, pos, "{");
                         builder.Insert(pos1 + 1, builderFolder.ToString());
 
                         // Open the stream and write it.

@@ -31,7 +31,7 @@ namespace ObroVik.IE.Wizard
 		private Splitter splitter2;
 		private int pageNumber;
 		private string vsVersion = string.Empty;
-		private OBDELIXNewProjectType projectType = OBDELIXNewProjectType.IECommand;
+		private ADXNewProjectType projectType = ADXNewProjectType.IECommand;
 
 		/// <summary>
 		/// Required designer variable.
@@ -390,7 +390,7 @@ namespace ObroVik.IE.Wizard
 			set { vsVersion = value; }
 		}
 
-		public OBDELIXNewProjectType ProjectType {
+		public ADXNewProjectType ProjectType {
 			get { return projectType; }
 			set { projectType = value; }
 		}

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Reflection;
 using System.IO;
+using ObroVik.RegAddin;
 
 namespace ObroVik.IE.Wizard
 {

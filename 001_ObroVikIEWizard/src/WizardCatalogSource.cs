@@ -8,25 +8,13 @@ using System.Security.Permissions;
 using System.Runtime.CompilerServices;
 using System.IO;
 using System.Windows.Forms;
+using PelteLor;
+using OBDELIXRegistry = ObroVik.RegAddin.ADXRegistry;
 
 
 //------------------------------------------------------------------------------
 namespace ObroVik.IE.Wizard
 {
-	//kinds of the data returned by the wizard generator's GetItemData method
-	enum WizardItemKind
-	{
-		/// <summary>
-		/// These values go to the COM generator as plain ints, so they must stay equal to what
-		/// GetItemData expects.
-		/// </summary>
-		ToolBandWizard	= 1,
-		LanguageItems	= 2,
-		CommonItems		= 3,
-		BarWizard		= 4,
-		IEItems			= 5,
-		ModuleWizard	= 6
-	}
 
 	//--------------------------------------------------------------------------
 	/// Summary description for OBDELIXWizardInstaller.
@@ -228,7 +216,7 @@ namespace ObroVik.IE.Wizard
 
 
 			//--------------------
-			if(NativeMethods.CompareOBDELIXStrings(Context.Parameters["VStudio8.0"], "1")) 
+			if(NativeMethods.CompareADXStrings(Context.Parameters["VStudio8.0"], "1")) 
 			{
 				// regData collects the chosen versions joined by ';'. For example, both boxes
 				// ticked gives "8.0;9.0".
@@ -249,7 +237,7 @@ namespace ObroVik.IE.Wizard
 			}
 
 			//--------------------
-			if (NativeMethods.CompareOBDELIXStrings(Context.Parameters["VStudio9.0"], "1")) 
+			if (NativeMethods.CompareADXStrings(Context.Parameters["VStudio9.0"], "1")) 
 			{
 				if (regData != String.Empty)
 					regData += ";";
@@ -314,7 +302,7 @@ namespace ObroVik.IE.Wizard
 					string wizardDataPathChrome = GetChromeItemsTemplatesPath(vsVersion);
 
 					//the resources GUID follows the package GUID
-					byte[] resourcesGuidBytes = GuidList.guidIEPackagePkg.ToByteArray();
+					byte[] resourcesGuidBytes = GuidList.guidOBDELIXPackagePkg.ToByteArray();
 					// Copies the package GUID and adds one to its last byte; the result is written
 					// into every .vsdir as %RESOURCES%. For example, a GUID ending in 0x66 gives
 					// one ending in 0x67. A byte of 0xFF wraps to 0x00 because the arithmetic is
@@ -355,7 +343,7 @@ namespace ObroVik.IE.Wizard
 							// RenderFile then swaps %RESOURCES% for the braced, upper-cased GUID,
 							// for example "{XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX}".
 							wizVsdirDataCS = wizVsdirDataCS.Replace("%SAFE_EXT%", "cs");
-							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "CSharpADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "CSharpADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataCS = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -366,7 +354,7 @@ namespace ObroVik.IE.Wizard
 							wizVsdirDataCS = wizVsdirDataCS.Replace("%SAFE_EXT%", "cs");
 							// The subfolder is created by RenderFile if it is missing. Uninstall
 							// removes it only once it holds no files.
-							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataCS = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -375,7 +363,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataCS != String.Empty)
 						{
 							wizVsdirDataCS = wizVsdirDataCS.Replace("%SAFE_EXT%", "cs");
-							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataCS, System.IO.Path.Combine(wizardDataPathCS, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 					}
 					//------------------------------------
@@ -408,7 +396,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVB != String.Empty) 
 						{
 							wizVsdirDataVB = wizVsdirDataVB.Replace("%SAFE_EXT%", "vb");
-							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "vbprojectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "vbprojectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataVB = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -417,7 +405,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVB != String.Empty)
 						{
 							wizVsdirDataVB = wizVsdirDataVB.Replace("%SAFE_EXT%", "vb");
-							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataVB = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -426,7 +414,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVB != String.Empty)
 						{
 							wizVsdirDataVB = wizVsdirDataVB.Replace("%SAFE_EXT%", "vb");
-							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVB, System.IO.Path.Combine(wizardDataPathVB, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 					}
 					//------------------------------------
@@ -460,7 +448,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVC != String.Empty)
 						{
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "cpp");
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 						
 						wizVsdirDataVC = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -469,7 +457,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVC != String.Empty)
 						{
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "cpp");
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataVC = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -478,7 +466,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVC != String.Empty)
 						{
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "cpp");
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathVC, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 					}
 					//------------------------------------
@@ -513,7 +501,7 @@ namespace ObroVik.IE.Wizard
 							wizVsdirDataVJ = wizVsdirDataVJ.Replace("%SAFE_EXT%", "jsl");
 							// This is the same file name the C++ block uses. Uninstall deletes
 							// exactly this name under the J# folder.
-							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 						
 						wizVsdirDataVJ = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -522,7 +510,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVJ != String.Empty)
 						{
 							wizVsdirDataVJ = wizVsdirDataVJ.Replace("%SAFE_EXT%", "jsl");
-							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataVJ = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -531,7 +519,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVJ != String.Empty)
 						{
 							wizVsdirDataVJ = wizVsdirDataVJ.Replace("%SAFE_EXT%", "jsl");
-							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVJ, System.IO.Path.Combine(wizardDataPathVJ, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 					}
 					//------------------------------------
@@ -567,7 +555,7 @@ namespace ObroVik.IE.Wizard
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "pas");
 							// The same file name is used here too, and Uninstall deletes it under
 							// this folder as well.
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "VCProjectADXIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 						
 						wizVsdirDataVC = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -576,7 +564,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVC != String.Empty)
 						{
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "pas");
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "ObroVikItems\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 
 						wizVsdirDataVC = Convert.ToString(oWizGen.GetType().InvokeMember
@@ -585,7 +573,7 @@ namespace ObroVik.IE.Wizard
 						if (wizVsdirDataVC != String.Empty)
 						{
 							wizVsdirDataVC = wizVsdirDataVC.Replace("%SAFE_EXT%", "pas");
-							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+							this.RenderFile(wizVsdirDataVC, System.IO.Path.Combine(wizardDataPathChrome, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 						}
 					}
 
@@ -620,7 +608,7 @@ namespace ObroVik.IE.Wizard
 								null, oWizGen, new object[] {1, 0}));
 							if (project != String.Empty)
 							{
-								this.RenderFile(project, System.IO.Path.Combine(projectDataPath, "ADXIEProjects.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperOBDELIXString(resourcesGuid.ToString("B"))});
+								this.RenderFile(project, System.IO.Path.Combine(projectDataPath, "ADXIEProjects.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});
 							}
 						}
 					}
@@ -847,7 +835,7 @@ namespace ObroVik.IE.Wizard
 							bool bFindSame = false;
 							for (int i = 0; i < criteria.Length; i++)
 							{
-								if(NativeMethods.IndexOfOBDELIXString(line, criteria[i]) >= 0)
+								if(NativeMethods.IndexOfADXString(line, criteria[i]) >= 0)
 								{
 									bFindSame = true;
 									break;
@@ -931,7 +919,7 @@ namespace ObroVik.IE.Wizard
 							bool bFindSame = false;
 							for (int i = 0; i < criteria.Length; i++)
 							{
-								if(NativeMethods.IndexOfOBDELIXString(line, criteria[i]) >= 0)
+								if(NativeMethods.IndexOfADXString(line, criteria[i]) >= 0)
 								{
 									bFindSame = true;
 									break;
@@ -1365,7 +1353,7 @@ namespace ObroVik.IE.Wizard
 						{
 							// True when any value under the key holds frameworkVersion as its
 							// data. Value names are not checked.
-							if(NativeMethods.CompareOBDELIXStrings((string)regKey.CurrentKey.GetValue(valueNames[nKey], string.Empty), frameworkVersion))
+							if(NativeMethods.CompareADXStrings((string)regKey.CurrentKey.GetValue(valueNames[nKey], string.Empty), frameworkVersion))
 							{
 								return true;
 							}
@@ -1405,7 +1393,7 @@ namespace ObroVik.IE.Wizard
 							if (regKey.CurrentKey != null)
 							{
 								strDefaultValue = (string)regKey.CurrentKey.GetValue("", String.Empty);
-								if (NativeMethods.CompareOBDELIXStrings(strDefaultValue, strProgID))
+								if (NativeMethods.CompareADXStrings(strDefaultValue, strProgID))
 								{
 									using (OBDELIXRegistry regKeyInproc = OBDELIXRegistry.ClassesRoot.OpenKey("CLSID\\{" + CLSID.ToString() + "}\\InprocServer32", true))
 									{

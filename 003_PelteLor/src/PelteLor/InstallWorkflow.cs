@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Globalization;
 using Microsoft.Win32;
+using ObroVik.RegAddin;
+using ObroVik.IE.Wizard;
+using OBDELIXRegistry = ObroVik.RegAddin.ADXRegistry;
 
 namespace PelteLor
 {
@@ -546,16 +549,16 @@ namespace PelteLor
                     {
                         // Each GetItemData call takes an item type and 0. An empty result means no
                         // file is written for that item.
-                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ModuleTemplate, 0 }));
+                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
                             RenderFile(module, Path.Combine(VCShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
-                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ToolBandTemplate, 0 }));
+                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
                             RenderFile(band, Path.Combine(VCShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
-                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.CommandBarTemplate, 0 }));
+                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
                             RenderFile(rootBar, Path.Combine(VCShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
-                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDir, 0 }));
+                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             // %SAFE_EXT% is replaced with the language's source extension (cs, vb,
@@ -563,157 +566,157 @@ namespace PelteLor
                             // this replacement; the .vsz templates are written as returned.
                             vsdir = vsdir.Replace("%SAFE_EXT%", "cs");
                             RenderFile(vsdir, Path.Combine(VCShartItemsTemplatesPath, "CSharpADXIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirNET, 0 }));
+                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "cs");
                             RenderFile(vsdirNet, Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirIE, 0 }));
+                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "cs");
                             RenderFile(vsdirIE, Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
                     //CHECK FOR VB.NET
                     if (VBItemsTemplatesPath != String.Empty)
                     {
-                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ModuleTemplate, 0 }));
+                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
                             RenderFile(module, Path.Combine(VBItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
-                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ToolBandTemplate, 0 }));
+                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
                             RenderFile(band, Path.Combine(VBItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
-                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.CommandBarTemplate, 0 }));
+                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
                             RenderFile(rootBar, Path.Combine(VBItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
-                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDir, 0 }));
+                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "vb");
                             RenderFile(vsdir, Path.Combine(VBItemsTemplatesPath, "VBProjectADXIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirNET, 0 }));
+                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "vb");
                             RenderFile(vsdirNet, Path.Combine(VBItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirIE, 0 }));
+                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "vb");
                             RenderFile(vsdirIE, Path.Combine(VBItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
                     //CHECK FOR C++
                     if (VCItemsTemplatesPath != String.Empty)
                     {
-                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ModuleTemplate, 0 }));
+                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
                             RenderFile(module, Path.Combine(VCItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
-                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ToolBandTemplate, 0 }));
+                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
                             RenderFile(band, Path.Combine(VCItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
-                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.CommandBarTemplate, 0 }));
+                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
                             RenderFile(rootBar, Path.Combine(VCItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
-                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDir, 0 }));
+                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "cpp");
                             RenderFile(vsdir, Path.Combine(VCItemsTemplatesPath, "VCProjectADXIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirNET, 0 }));
+                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "cpp");
                             RenderFile(vsdirNet, Path.Combine(VCItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirIE, 0 }));
+                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "cpp");
                             RenderFile(vsdirIE, Path.Combine(VCItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
                     //CHECK FOR Visual J#
                     if (VJShartItemsTemplatesPath != String.Empty)
                     {
-                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ModuleTemplate, 0 }));
+                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
                             RenderFile(module, Path.Combine(VJShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
-                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ToolBandTemplate, 0 }));
+                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
                             RenderFile(band, Path.Combine(VJShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
-                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.CommandBarTemplate, 0 }));
+                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
                             RenderFile(rootBar, Path.Combine(VJShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
-                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDir, 0 }));
+                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "jsl");
                             RenderFile(vsdir, Path.Combine(VJShartItemsTemplatesPath, "VJProjectADXIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirNET, 0 }));
+                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "jsl");
                             RenderFile(vsdirNet, Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirIE, 0 }));
+                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "jsl");
                             RenderFile(vsdirIE, Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
                     //CHECK FOR Chrome
                     if (VCPPShartItemsTemplatesPath != String.Empty)
                     {
-                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ModuleTemplate, 0 }));
+                        string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
                             RenderFile(module, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
-                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.ToolBandTemplate, 0 }));
+                        string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
                             RenderFile(band, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
-                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.CommandBarTemplate, 0 }));
+                        string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
                             RenderFile(rootBar, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
-                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDir, 0 }));
+                        string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "pas");
                             RenderFile(vsdir, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirNET, 0 }));
+                        string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "pas");
                             RenderFile(vsdirNet, Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
-                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEItemTypes.VSDirIE, 0 }));
+                        string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "pas");
                             RenderFile(vsdirIE, Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
-                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
 
@@ -734,7 +737,7 @@ namespace PelteLor
                             if (vsdir != "")
                             {
                                 RenderFile(vsdir, Path.Combine(path, "ADXIEProjects.vsdir"), 
-                                    new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperOBDELIXString(packageGuid.ToString("B"))) });
+                                    new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                             }
                         }
                     }

@@ -1,0 +1,21 @@
+using System;
+
+namespace ObroVik.Example
+{
+	/// <summary>
+	/// Plays the host's part for ObroVik.IEWizard.dll. The first argument picks the part.
+	/// </summary>
+	class Program
+	{
+		[STAThread]
+		static int Main(string[] args)
+		{
+			switch (args.Length > 0 ? args[0] : string.Empty)
+			{
+				default:
+					Console.WriteLine("Usage: ObroVik.Example.exe <part> [arguments]");
+					return 2;
+			}
+		}
+	}
+}

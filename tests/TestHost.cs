@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Runs the built programs as a user runs them: under Mono, with MONO_IOMAP=all, a registry
+/// folder of the test's own and no display, so a path that shows a message box fails instead of
+/// waiting for a click.
+/// </summary>
+public static class TestHost
+{
+	public static string BinDir
+	{
+		get { return Path.GetDirectoryName(typeof(TestHost).Assembly.Location); }
+	}
+
+	public static string NewFolder()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>
+	/// Starts BinDir\exe with the arguments; returns the exit code and puts what it printed
+	/// (standard output, then standard error) into output.
+	/// </summary>
+	public static int Run(string exe, string registryDir, out string output, params string[] args)
+	{
+		ProcessStartInfo info = new ProcessStartInfo("mono");
+		string line = "\"" + Path.Combine(BinDir, exe) + "\"";
+		foreach (string arg in args)
+			line += " \"" + arg + "\"";
+		info.Arguments = line;
+		info.UseShellExecute = false;
+		info.RedirectStandardOutput = true;
+		info.RedirectStandardError = true;
+		info.EnvironmentVariables["MONO_IOMAP"] = "all";
+		info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryDir;
+		info.EnvironmentVariables.Remove("DISPLAY");
+		using (Process process = Process.Start(info))
+		{
+			string stdout = process.StandardOutput.ReadToEnd();
+			string stderr = process.StandardError.ReadToEnd();
+			if (!process.WaitForExit(120000))
+			{
+				process.Kill();
+				throw new TimeoutException(exe + " did not end.");
+			}
+			output = stdout + stderr;
+			return process.ExitCode;
+		}
+	}
+}

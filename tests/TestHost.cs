@@ -11,7 +11,8 @@ public static class TestHost
 {
 	public static string BinDir
 	{
-		get { return Path.GetDirectoryName(typeof(TestHost).Assembly.Location); }
+		// Not Assembly.Location: xunit runs a shadow copy that holds the test assembly alone.
+		get { return AppDomain.CurrentDomain.BaseDirectory; }
 	}
 
 	public static string NewFolder()
@@ -37,6 +38,8 @@ public static class TestHost
 		info.RedirectStandardError = true;
 		info.EnvironmentVariables["MONO_IOMAP"] = "all";
 		info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryDir;
+		// Mono keeps HKCU under $HOME/.mono/registry, not under MONO_REGISTRY_PATH.
+		info.EnvironmentVariables["HOME"] = registryDir;
 		info.EnvironmentVariables.Remove("DISPLAY");
 		using (Process process = Process.Start(info))
 		{

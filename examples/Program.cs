@@ -12,6 +12,13 @@ namespace ObroVik.Example
 		{
 			switch (args.Length > 0 ? args[0] : string.Empty)
 			{
+				case "register":
+					return RegistrationExample.Register(args);
+				case "unregister":
+					return RegistrationExample.Unregister(args);
+				case "install":
+				case "uninstall":
+					return InstallerExample.Run(args);
 				default:
 					Console.WriteLine("Usage: ObroVik.Example.exe <part> [arguments]");
 					return 2;

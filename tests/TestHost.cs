@@ -11,7 +11,7 @@ public static class TestHost
 {
 	public static string BinDir
 	{
-		get { return Path.GetDirectoryName(typeof(TestHost).Assembly.Location); }
+		get { return Path.GetDirectoryName(new Uri(typeof(TestHost).Assembly.CodeBase).LocalPath); }
 	}
 
 	public static string NewFolder()

@@ -696,9 +696,7 @@ namespace ObroVik.IE.Wizard
 						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "ADXIEToolBandWiz.vsz"));
 						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "ADXIEBarWiz.vsz"));
 
-						// The case differs from the name written at install, but Windows file
-						// names ignore case, so this deletes the same file.
-						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "vbprojectADXIEitems.vsdir"));
+						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "vbprojectADXIEItems.vsdir"));
 						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "ObroVikItems\\ObroVikIEItems.vsdir"));
 						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathVB, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
 

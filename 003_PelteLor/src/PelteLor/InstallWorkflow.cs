@@ -460,7 +460,7 @@ namespace PelteLor
                         DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
                         DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
                         DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEBarWiz.vsz"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEitems.vsdir"));
+                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEItems.vsdir"));
                         DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
                         DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
 

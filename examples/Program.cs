@@ -12,6 +12,8 @@ namespace ObroVik.Example
 		{
 			switch (args.Length > 0 ? args[0] : string.Empty)
 			{
+				case "package":
+					return PackageExample.Run(args);
 				default:
 					Console.WriteLine("Usage: ObroVik.Example.exe <part> [arguments]");
 					return 2;

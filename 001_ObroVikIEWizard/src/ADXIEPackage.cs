@@ -139,6 +139,9 @@ namespace ObroVik.IE.Wizard
                 using (ServiceProvider sp = new ServiceProvider(irpSP))
                 {
                     application = sp.GetService(typeof(_DTE)) as _DTE;
+                    buildEvents = application.Events.BuildEvents;
+                    buildEvents.OnBuildBegin += new _dispBuildEvents_OnBuildBeginEventHandler(DoBeforeBuild);
+                    buildEvents.OnBuildDone += new _dispBuildEvents_OnBuildDoneEventHandler(DoAfterBuild);
                 }
             }
 
@@ -417,6 +420,11 @@ namespace ObroVik.IE.Wizard
             {
                 FreeLibrary(hDllModule);
                 hDllModule = IntPtr.Zero;
+            }
+            if (buildEvents != null)
+            {
+                buildEvents.OnBuildBegin -= new _dispBuildEvents_OnBuildBeginEventHandler(DoBeforeBuild);
+                buildEvents.OnBuildDone -= new _dispBuildEvents_OnBuildDoneEventHandler(DoAfterBuild);
             }
             objectList.Clear();
             base.Dispose (disposing);

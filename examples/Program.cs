@@ -19,6 +19,8 @@ namespace ObroVik.Example
 				case "install":
 				case "uninstall":
 					return InstallerExample.Run(args);
+				case "package":
+					return PackageExample.Run(args);
 				default:
 					Console.WriteLine("Usage: ObroVik.Example.exe <part> [arguments]");
 					return 2;

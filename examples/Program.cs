@@ -21,6 +21,9 @@ namespace ObroVik.Example
 					return InstallerExample.Run(args);
 				case "package":
 					return PackageExample.Run(args);
+				case "wizard-new":
+				case "wizard-add":
+					return WizardExample.Run(args);
 				default:
 					Console.WriteLine("Usage: ObroVik.Example.exe <part> [arguments]");
 					return 2;

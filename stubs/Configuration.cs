@@ -107,7 +107,11 @@ namespace VSStandIn
 		public bool IsBuildable { get { throw new NotImplementedException(); } }
 		public bool IsRunable { get { throw new NotImplementedException(); } }
 		public bool IsDeployable { get { throw new NotImplementedException(); } }
-		public object Object { get { throw new NotImplementedException(); } }
+		/// <summary>
+		/// The project system's object for the configuration (a C++ project's VCConfiguration):
+		/// here the configuration itself.
+		/// </summary>
+		public object Object { get { return this; } }
 		object EnvDTE.Configuration.get_Extender(string ExtenderName) { throw new NotImplementedException(); }
 		public object ExtenderNames { get { throw new NotImplementedException(); } }
 		public string ExtenderCATID { get { throw new NotImplementedException(); } }

@@ -7,9 +7,10 @@ namespace VSStandIn
 {
 	/// <summary>
 	/// Stands in for a project open in Visual Studio (EnvDTE.Project), read from its MSBuild
-	/// project file on disk (.csproj, .vbproj, .vjsproj, .oxygene/.chrome). The kind comes from
-	/// the file's extension; properties, configurations, items and references are the file's
-	/// own elements, changed in memory until Save writes the file.
+	/// project file on disk (.csproj, .vbproj, .vjsproj, .oxygene/.chrome; of a C++ .vcproj only
+	/// the kind and the configurations). The kind comes from the file's extension; properties,
+	/// configurations, items and references are the file's own elements, changed in memory until
+	/// Save writes the file.
 	/// </summary>
 	public class Project : EnvDTE.Project
 	{
@@ -44,6 +45,7 @@ namespace VSStandIn
 					case ".csproj": return "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
 					case ".vbproj": return "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
 					case ".vjsproj": return "{E6FDF86B-F3D1-11D4-8576-0002A516ECE8}";
+					case ".vcproj": return "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}";
 					case ".oxygene":
 					case ".chrome": return "{656346D9-4656-40DA-A068-22D5425D4639}";
 				}
@@ -137,6 +139,13 @@ namespace VSStandIn
 					continue;
 				string[] names = condition.Substring(condition.IndexOf("==") + 2).Trim().Trim('\'').Split('|');
 				list.Add(new VSStandIn.Configuration(names[0], names.Length > 1 ? names[1] : String.Empty, group));
+			}
+			// A C++ project file (.vcproj) names them in its Configuration elements: Name="Debug|Win32".
+			foreach (XmlElement element in document.GetElementsByTagName("Configuration"))
+			{
+				string[] names = element.GetAttribute("Name").Split('|');
+				if (element.HasAttribute("Name"))
+					list.Add(new VSStandIn.Configuration(names[0], names.Length > 1 ? names[1] : String.Empty, element));
 			}
 			return list;
 		}

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Security;
-using System.Xml;
 using Xunit;
 
 /// <summary>
@@ -30,8 +28,8 @@ public class PelteLorTests
 		// without a display.
 		Assert.Equal(1, code);
 		Assert.Contains("MessageBox.Show", output);
-		Assert.Equal("int:1", Value(reg, "LocalMachine", Product, "VS2005"));
-		Assert.Null(Value(reg, "LocalMachine", Product, "VS2008"));
+		Assert.Equal("int:1", RegistryFiles.TypedValue(reg, Product, "VS2005"));
+		Assert.Null(RegistryFiles.TypedValue(reg, Product, "VS2008"));
 		Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Bin")));
 	}
 
@@ -43,7 +41,7 @@ public class PelteLorTests
 		string[] items = VisualStudio(dir, reg);
 		Key(reg, "ClassesRoot", "ADXIEUtils.WizardGenerator");
 		Key(reg, "ClassesRoot", @"CLSID\{AD1D8F68-EC50-4C74-8EF9-A7A2B6BE441A}");
-		SetValue(reg, "LocalMachine", Product, "VS2005", "1");
+		RegistryFiles.SetValue(reg, Product, "VS2005", "1");
 		Key(reg, HKCU, UserProduct);
 		File.WriteAllText(Path.Combine(dir, "Bin/ObroVik.IE.dll"), "");
 		string output;
@@ -85,15 +83,15 @@ public class PelteLorTests
 		string dir = TestHost.NewFolder();
 		string reg = Path.Combine(dir, "reg");
 		Directory.CreateDirectory(Path.Combine(dir, "Bin"));
-		SetValue(reg, "LocalMachine", Product, "VS2005", "1");
+		RegistryFiles.SetValue(reg, Product, "VS2005", "1");
 		Key(reg, "LocalMachine", @"SOFTWARE\ObroVik\InstalledProducts\Other Product");
 		Key(reg, HKCU, UserProduct);
 		Key(reg, HKCU, @"SOFTWARE\ObroVik\User Settings\Other Product");
 		string output;
 		Assert.Equal(0, TestHost.Run(Exe, reg, out output, "Uninstall", dir, "1", "0"));
-		Assert.False(Directory.Exists(Folder(reg, "LocalMachine", Product)));
+		Assert.False(Directory.Exists(RegistryFiles.KeyDir(reg, Product)));
 		Assert.True(Directory.Exists(Path.Combine(reg, "LocalMachine/software/obrovik/installedproducts/other product")));
-		Assert.False(Directory.Exists(Folder(reg, HKCU, UserProduct)));
+		Assert.False(Directory.Exists(RegistryFiles.KeyDir(reg, HKCU, UserProduct)));
 		Assert.True(Directory.Exists(Path.Combine(reg, HKCU + "/software/obrovik/user settings/other product")));
 	}
 
@@ -124,8 +122,8 @@ public class PelteLorTests
 		for (int i = 0; i < items.Length; i++)
 		{
 			string key = @"SOFTWARE\Microsoft\VisualStudio\" + versions[i];
-			SetValue(reg, "LocalMachine", key, "InstallDir", items[i]);
-			SetValue(reg, "LocalMachine", key + @"\Projects\{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", "ItemTemplatesDir", items[i]);
+			RegistryFiles.SetValue(reg, key, "InstallDir", items[i]);
+			RegistryFiles.SetValue(reg, key + @"\Projects\{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", "ItemTemplatesDir", items[i]);
 			foreach (string name in Templates)
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(items[i], name)));
@@ -135,33 +133,8 @@ public class PelteLorTests
 		return items;
 	}
 
-	static string Folder(string reg, string hive, string key)
+	static void Key(string reg, string hive, string key)
 	{
-		return Path.Combine(Path.Combine(reg, hive), key.ToLowerInvariant().Replace('\\', '/'));
-	}
-
-	static string Key(string reg, string hive, string key)
-	{
-		return Directory.CreateDirectory(Folder(reg, hive, key)).FullName;
-	}
-
-	static void SetValue(string reg, string hive, string key, string name, string value)
-	{
-		File.WriteAllText(Path.Combine(Key(reg, hive, key), "values.xml"), "<values><value name=\"" + name
-			+ "\" type=\"string\">" + SecurityElement.Escape(value) + "</value></values>");
-	}
-
-	/// <summary>
-	/// "type:text" of a value the run left, or null.
-	/// </summary>
-	static string Value(string reg, string hive, string key, string name)
-	{
-		string file = Path.Combine(Folder(reg, hive, key), "values.xml");
-		if (!File.Exists(file))
-			return null;
-		XmlDocument doc = new XmlDocument();
-		doc.Load(file);
-		XmlElement element = (XmlElement)doc.SelectSingleNode("/values/value[@name='" + name + "']");
-		return element == null ? null : element.GetAttribute("type") + ":" + element.InnerText;
+		Directory.CreateDirectory(RegistryFiles.KeyDir(reg, hive, key));
 	}
 }

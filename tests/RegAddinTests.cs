@@ -16,9 +16,7 @@ public class RegAddinTests
 
 	static RegAddinTests()
 	{
-		// Mono reads this once per process: every in-process registry test shares one folder.
-		if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", TestHost.NewFolder());
+		TestHost.ShareRegistry();
 	}
 
 	[Fact]

@@ -3,15 +3,21 @@ using System.IO;
 using System.Xml;
 
 /// <summary>
-/// Mono keeps each HKLM key of a MONO_REGISTRY_PATH folder as a lower-case folder under
-/// LocalMachine, and the key's values in its values.xml. The tests seed and read the registry of
+/// Mono keeps each key of a MONO_REGISTRY_PATH folder as a lower-case folder under its hive's
+/// folder (LocalMachine, ClassesRoot), and the key's values in its values.xml; keys without a hive
+/// are HKLM's. The tests seed and read the registry of
 /// a child process's own folder this way, so no test touches the registry of the test process.
 /// </summary>
 public static class RegistryFiles
 {
 	public static string KeyDir(string registryDir, string key)
 	{
-		return Path.Combine(Path.Combine(registryDir, "LocalMachine"), key.ToLowerInvariant().Replace('\\', Path.DirectorySeparatorChar));
+		return KeyDir(registryDir, "LocalMachine", key);
+	}
+
+	public static string KeyDir(string registryDir, string hive, string key)
+	{
+		return Path.Combine(Path.Combine(registryDir, hive), key.ToLowerInvariant().Replace('\\', Path.DirectorySeparatorChar));
 	}
 
 	public static bool KeyExists(string registryDir, string key)
@@ -24,6 +30,15 @@ public static class RegistryFiles
 	/// </summary>
 	public static string Value(string registryDir, string key, string name)
 	{
+		string typed = TypedValue(registryDir, key, name);
+		return typed == null ? null : typed.Substring(typed.IndexOf(':') + 1);
+	}
+
+	/// <summary>
+	/// "type:text" of the value (e.g. "int:1"), or null when the key or the value is missing.
+	/// </summary>
+	public static string TypedValue(string registryDir, string key, string name)
+	{
 		string file = Path.Combine(KeyDir(registryDir, key), "values.xml");
 		if (!File.Exists(file))
 			return null;
@@ -32,7 +47,7 @@ public static class RegistryFiles
 		foreach (XmlNode node in doc.DocumentElement.SelectNodes("value"))
 		{
 			if (((XmlElement)node).GetAttribute("name") == name)
-				return node.InnerText;
+				return ((XmlElement)node).GetAttribute("type") + ":" + node.InnerText;
 		}
 		return null;
 	}

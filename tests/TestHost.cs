@@ -23,6 +23,16 @@ public static class TestHost
 	}
 
 	/// <summary>
+	/// Mono reads MONO_REGISTRY_PATH once, at the process's first registry use, so every test that
+	/// uses the registry in this process shares one folder: the one already set, or a new one.
+	/// </summary>
+	public static void ShareRegistry()
+	{
+		if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
+	}
+
+	/// <summary>
 	/// Starts BinDir\exe with the arguments; returns the exit code and puts what it printed
 	/// (standard output, then standard error) into output.
 	/// </summary>

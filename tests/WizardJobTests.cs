@@ -26,12 +26,11 @@ public class WizardJobTests
 	static readonly string Runtime = CompileRuntime();
 
 	/// <summary>
-	/// Execute reads the registry: one folder for the test process, as in WizardRuleTests.
+	/// Execute reads the registry: the test process's one folder.
 	/// </summary>
 	static WizardJobTests()
 	{
-		if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", TestHost.NewFolder());
+		TestHost.ShareRegistry();
 	}
 
 	static string CompileRuntime()

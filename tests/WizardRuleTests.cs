@@ -12,13 +12,11 @@ using Xunit;
 public class WizardRuleTests
 {
 	/// <summary>
-	/// Mono reads MONO_REGISTRY_PATH once, at the process's first registry use, so a test process
-	/// gets one folder: the one already set, or a new one. The tests use key names of their own.
+	/// The tests use key names of their own in the test process's one registry folder.
 	/// </summary>
 	static WizardRuleTests()
 	{
-		if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", TestHost.NewFolder());
+		TestHost.ShareRegistry();
 	}
 
 	static object Call(string method, object[] args)

@@ -28,7 +28,7 @@ namespace VSStandIn
 		public EnvDTE.Events Events { get { return events; } }
 		public EnvDTE.Window MainWindow { get { return mainWindow; } }
 		public EnvDTE.Commands Commands { get { return new VSStandIn.Commands(this); } }
-		public EnvDTE.ItemOperations ItemOperations { get { return new VSStandIn.ItemOperations(); } }
+		public EnvDTE.ItemOperations ItemOperations { get { throw new NotImplementedException(); } }
 		public string RegistryRoot { get { return registryRoot; } }
 		public bool SuppressUI { get { return suppressUI; } set { suppressUI = value; } }
 
@@ -58,8 +58,6 @@ namespace VSStandIn
 			{
 				foreach (VSStandIn.Project project in solution.ProjectList)
 					project.Save(String.Empty);
-				if (solution.FullName != String.Empty)
-					solution.SaveAs(solution.FullName);
 			}
 		}
 

@@ -116,15 +116,6 @@ namespace VSStandIn
 			}
 		}
 
-		internal string ProjectGuid
-		{
-			get
-			{
-				XmlElement guid = Child(GlobalGroup, "ProjectGuid");
-				return guid != null ? guid.InnerText : Guid.NewGuid().ToString("B").ToUpper();
-			}
-		}
-
 		/// <summary>
 		/// One configuration for each property group whose condition names a configuration
 		/// ('$(Configuration)|$(Platform)' == 'Debug|AnyCPU').

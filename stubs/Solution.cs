@@ -1,19 +1,15 @@
 using System;
 using System.Collections;
-using System.IO;
-using System.Text;
 
 namespace VSStandIn
 {
 	/// <summary>
 	/// Stands in for the solution open in Visual Studio (EnvDTE.Solution / _Solution) and its
-	/// project list (EnvDTE.Projects). Projects are opened from their project files on disk;
-	/// SaveAs writes a solution file naming them.
+	/// project list (EnvDTE.Projects). Projects are opened from their project files on disk.
 	/// </summary>
 	public class Solution : EnvDTE.Solution
 	{
 		private Dte dte;
-		private string fullName = String.Empty;
 		internal ArrayList ProjectList = new ArrayList();
 		internal VSStandIn.SolutionBuild Build;
 
@@ -24,7 +20,7 @@ namespace VSStandIn
 		}
 
 		public EnvDTE.DTE DTE { get { return dte; } }
-		public string FullName { get { return fullName; } }
+		public string FullName { get { throw new NotImplementedException(); } }
 		public EnvDTE.SolutionBuild SolutionBuild { get { return Build; } }
 		public EnvDTE.Projects Projects { get { return new VSStandIn.Projects(ProjectList); } }
 
@@ -40,38 +36,8 @@ namespace VSStandIn
 			return project;
 		}
 
-		/// <summary>
-		/// Copies the template project file into Destination as ProjectName with the template's
-		/// extension, and opens the copy.
-		/// </summary>
-		public EnvDTE.Project AddFromTemplate(string FileName, string Destination, string ProjectName, bool Exclusive)
-		{
-			Directory.CreateDirectory(Destination);
-			string copy = Path.Combine(Destination, ProjectName + Path.GetExtension(FileName));
-			File.Copy(FileName, copy, true);
-			return AddFromFile(copy, Exclusive);
-		}
-
-		/// <summary>
-		/// Writes a solution file that lists the solution's projects, by paths relative to it.
-		/// </summary>
-		public void SaveAs(string FileName)
-		{
-			fullName = Path.GetFullPath(FileName);
-			string folder = Path.GetDirectoryName(fullName) + Path.DirectorySeparatorChar;
-			StringBuilder text = new StringBuilder();
-			text.Append("\r\nMicrosoft Visual Studio Solution File, Format Version 10.00\r\n# Visual Studio 2008\r\n");
-			foreach (VSStandIn.Project project in ProjectList)
-			{
-				string path = project.FullName;
-				if (path.StartsWith(folder))
-					path = path.Substring(folder.Length);
-				text.Append("Project(\"" + project.Kind + "\") = \"" + project.Name + "\", \"" + path.Replace('/', '\\') + "\", \"" + project.ProjectGuid + "\"\r\nEndProject\r\n");
-			}
-			text.Append("Global\r\nEndGlobal\r\n");
-			File.WriteAllText(fullName, text.ToString());
-		}
-
+		public EnvDTE.Project AddFromTemplate(string FileName, string Destination, string ProjectName, bool Exclusive) { throw new NotImplementedException(); }
+		public void SaveAs(string FileName) { throw new NotImplementedException(); }
 		public System.Collections.IEnumerator GetEnumerator() { throw new NotImplementedException(); }
 		public EnvDTE.DTE Parent { get { throw new NotImplementedException(); } }
 		public int Count { get { throw new NotImplementedException(); } }

@@ -3,8 +3,7 @@ using System;
 namespace VSStandIn
 {
 	/// <summary>
-	/// Stands in for a Visual Studio window (EnvDTE.Window): the main window, and a document
-	/// window opened on a file. Its handle is that of a hidden form, made when the handle is first
+	/// Stands in for a Visual Studio window (EnvDTE.Window): the main window. Its handle is that of a hidden form, made when the handle is first
 	/// asked for, so that dialogs can name the window as their owner.
 	/// </summary>
 	public class Window : EnvDTE.Window
@@ -30,7 +29,7 @@ namespace VSStandIn
 			}
 		}
 
-		public string Caption { get { return caption; } set { caption = value; } }
+		public string Caption { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
 
 		/// <summary>
 		/// Brings the window to the front; there is nothing to bring here.
@@ -69,26 +68,5 @@ namespace VSStandIn
 		public void Close(EnvDTE.vsSaveChanges SaveChanges) { throw new NotImplementedException(); }
 		public void SetSelectionContainer(ref object[] Objects) { throw new NotImplementedException(); }
 		public void SetTabPicture(object Picture) { throw new NotImplementedException(); }
-	}
-
-	/// <summary>
-	/// Stands in for Visual Studio's file operations (EnvDTE.ItemOperations): OpenFile opens a
-	/// document window on the file.
-	/// </summary>
-	public class ItemOperations : EnvDTE.ItemOperations
-	{
-		public EnvDTE.Window OpenFile(string FileName, string ViewKind)
-		{
-			return new VSStandIn.Window(System.IO.Path.GetFileName(FileName));
-		}
-
-		public EnvDTE.DTE DTE { get { throw new NotImplementedException(); } }
-		public EnvDTE.DTE Parent { get { throw new NotImplementedException(); } }
-		public EnvDTE.vsPromptResult PromptToSave { get { throw new NotImplementedException(); } }
-		public EnvDTE.Window NewFile(string Item, string Name, string ViewKind) { throw new NotImplementedException(); }
-		public bool IsFileOpen(string FileName, string ViewKind) { throw new NotImplementedException(); }
-		public EnvDTE.ProjectItem AddExistingItem(string FileName) { throw new NotImplementedException(); }
-		public EnvDTE.ProjectItem AddNewItem(string Item, string Name) { throw new NotImplementedException(); }
-		public EnvDTE.Window Navigate(string URL, EnvDTE.vsNavigateOptions Options) { throw new NotImplementedException(); }
 	}
 }

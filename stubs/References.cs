@@ -140,7 +140,7 @@ namespace VSStandIn
 		}
 
 		public string Name { get { return element.GetAttribute("Include").Split(',')[0].Trim(); } }
-		public string Identity { get { return Name; } }
+		public string Identity { get { throw new NotImplementedException(); } }
 
 		public string Path
 		{

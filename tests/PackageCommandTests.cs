@@ -26,6 +26,16 @@ public class DisplayCollection
 [Collection("Display")]
 public class PackageCommandTests
 {
+	/// <summary>
+	/// Locate starts Windows Explorer: its stand-in in stubs/ comes first on PATH, as the README
+	/// runs it, for this process and the examples it starts.
+	/// </summary>
+	static PackageCommandTests()
+	{
+		string stubs = Path.GetFullPath(Path.Combine(TestHost.BinDir, "../../../../stubs"));
+		Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+	}
+
 	const uint Register = 0x100, Unregister = 0x101, Locate = 0x102;
 
 	/// <summary>
@@ -95,15 +105,22 @@ public class PackageCommandTests
 		Assert.Equal(Path.Combine(folder, "bin", "Debug", "SampleAddon.dll"), Field(package, "primaryOutput"));
 	}
 
+	/// <summary>
+	/// Run as a user runs it: the example in a process of its own, with Explorer's stand-in.
+	/// A build would write the output again.
+	/// </summary>
 	[Fact]
-	public void LocateOfABuiltProjectShowsNothingAndBuildsNothing()
+	public void LocateOfABuiltProjectSelectsTheOutputInExplorerAndBuildsNothing()
 	{
 		string folder = NewProject(".csproj", "ObroVik.IE", "bin/Debug/", true);
-		Dte dte;
-		ADXIEPackage package = Run(folder, Locate, out dte);
+		string output = Path.Combine(folder, "bin", "Debug", "SampleAddon.dll");
+		DateTime written = new DateTime(2009, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+		File.SetLastWriteTimeUtc(output, written);
+		string printed;
 
-		Assert.Equal(EnvDTE.vsBuildState.vsBuildStateNotStarted, dte.Solution.SolutionBuild.BuildState);
-		Assert.Equal(Path.Combine(folder, "bin", "Debug", "SampleAddon.dll"), Field(package, "primaryOutput"));
+		Assert.Equal(0, TestHost.Run("ObroVik.Example.exe", TestHost.NewFolder(), out printed, "package", folder, "locate"));
+		Assert.Contains("explorer.exe: select " + output + "\n", printed);
+		Assert.Equal(written, File.GetLastWriteTimeUtc(output));
 	}
 
 	[Theory]

@@ -270,10 +270,10 @@ namespace ObroVik.IE.Wizard
                             this.currentProjectKind = NativeMethods.ToUpperADXString(this.currentProject.Kind);
                             SolutionBuild sb = ((_Solution)dteObj.Solution).SolutionBuild;
                             this.primaryOutput = this.GetPrimaryOutput(project, sb);
-                            // The command only warns when the output is missing. If the output
-                            // exists, nothing is shown.
+                            // The command warns when the output is missing. If the output exists,
+                            // Windows Explorer is opened with the output selected.
                             if (System.IO.File.Exists(this.primaryOutput))
-                            { }
+                                System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + this.primaryOutput + "\"");
                             else
                                 MessageBox.Show(this, "The project is not built.", "ObroVik", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }

@@ -20,12 +20,13 @@ public class InstallerTests
 
 	/// <summary>
 	/// What an earlier install left: the templates of both versions, a file of Visual Studio's
-	/// own beside them, and the product key.
+	/// own beside them, another product's folder in the shared ObroVikItems, and the product key.
 	/// </summary>
 	static void Seed(string registry, string root)
 	{
 		Place(Path.Combine(root, "cs8"), CSharpTemplates);
 		Place(Path.Combine(root, "vb9"), BasicTemplates);
+		Place(Path.Combine(Path.Combine(Path.Combine(root, "vb9"), "ObroVikItems"), "Other"), new string[] { "Other.vsz" });
 		Place(Path.Combine(Path.Combine(root, "vs9"), "SolutionTemplates"), ProjectTemplates);
 		RegistryFiles.SetValue(registry, ProductKey, "VS2005", 1);
 	}
@@ -50,6 +51,7 @@ public class InstallerTests
 		foreach (string file in ProjectTemplates)
 			Assert.False(File.Exists(Path.Combine(Path.Combine(Path.Combine(root, "vs9"), "SolutionTemplates"), file)), file);
 		Assert.True(File.Exists(Path.Combine(Path.Combine(root, "cs8"), "VisualStudio.vsdir")));
+		Assert.True(File.Exists(Path.Combine(Path.Combine(Path.Combine(Path.Combine(root, "vb9"), "ObroVikItems"), "Other"), "VisualStudio.vsdir")));
 		Assert.True(File.Exists(Path.Combine(Path.Combine(Path.Combine(root, "vs9"), "SolutionTemplates"), "VisualStudio.vsdir")));
 		Assert.False(RegistryFiles.KeyExists(registry, ProductKey));
 	}

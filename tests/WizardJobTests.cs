@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.IO;
+using System.Reflection;
 using Microsoft.CSharp;
 using ObroVik.IE.Wizard;
 using VSStandIn;
@@ -162,5 +163,22 @@ public class WizardJobTests
 		Assert.Equal(typeof(Exception), thrown.GetType());
 		Assert.Equal(message, thrown.Message);
 		Assert.False(Directory.Exists(Path.Combine(folder, "IEProject1")));
+	}
+
+	/// <summary>
+	/// The last step of adding an Oxygene item, past the template generator: an item added
+	/// under another item (a folder, in Visual Studio) is saved with its project.
+	/// </summary>
+	[Fact]
+	public void AnOxygeneItemAddedUnderAnotherItemIsSavedWithItsProject()
+	{
+		string project = Path.Combine(NewProject(".oxygene", true), "SampleAddon.oxygene");
+		string file = Path.Combine(Path.GetDirectoryName(project), "IECommand1.pas");
+		File.WriteAllText(file, "");
+		EnvDTE.ProjectItems items = new Dte(@"Software\Microsoft\VisualStudio\9.0").Solution.AddFromFile(project, true).ProjectItems.Item(1).ProjectItems;
+		MethodInfo add = typeof(ADXIEWizard).GetMethod("AddChromeProjectItem", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		Assert.Equal(EnvDTE.wizardResult.wizardResultSuccess, add.Invoke(new ADXIEWizard(), new object[] { file, items }));
+		Assert.Contains("<Compile Include=\"IECommand1.pas\" />", File.ReadAllText(project));
 	}
 }

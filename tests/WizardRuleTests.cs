@@ -101,6 +101,7 @@ public class WizardRuleTests
 		string[] lines = text.Split('^');
 		Assert.Equal(root, lines[0]);
 		Assert.Contains("    <AssemblyName>%PROJECTNAME%</AssemblyName>", lines);
+		Assert.Contains("    <Reference Include=\"System.Windows.Forms\">", lines);
 		Assert.Contains("  <Import Project=\"$(MSBuildExtensionsPath)\\RemObjects Software\\Oxygene\\RemObjects.Oxygene.targets\" />", lines);
 		Assert.Equal("</Project>", lines[lines.Length - 2]);
 		Assert.Equal("", lines[lines.Length - 1]);

@@ -214,10 +214,9 @@ namespace ObroVik.IE.Wizard
 			{
 				EnvDTE.ProjectItem prjItemAdded = projectItems.AddFromFile(fileName);
 				prjItemAdded.Open(Constants.vsViewKindCode).Activate();
-				// The project comes from Parent cast to Project rather than from
-				// ContainingProject, so this works only when the items collection belongs directly
-				// to a project.
-				EnvDTE.Project project = projectItems.Parent as EnvDTE.Project;
+				// ContainingProject is the project also when the items collection belongs to a
+				// folder or another item.
+				EnvDTE.Project project = projectItems.ContainingProject;
 				project.Save(project.FullName);
 				ret = EnvDTE.wizardResult.wizardResultSuccess;
 			}
@@ -362,6 +361,7 @@ namespace ObroVik.IE.Wizard
 						sw.WriteLine(s[i]);
 					sw.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(TemplateProcessor);
 					return Path.Combine(destdir, newItemName);
 				} 
 				else
@@ -456,6 +456,7 @@ namespace ObroVik.IE.Wizard
 						sw.WriteLine(s[i]);
 					sw.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(TemplateProcessor);
 					return Path.Combine(destdir, newItemName);
 				} 
 				else
@@ -503,8 +504,8 @@ namespace ObroVik.IE.Wizard
 				// C++ uses the project name directly, without looking up DefaultNamespace.
 				string rootNamespace = projectName;
 				string className = Path.GetFileNameWithoutExtension(newItemName);
-				String[] s = null;
-				// Only version strings 8.0 and 9.0 fetch template71.
+				String[] s = new String[0];
+				// Only version strings 8.0 and 9.0 fetch template71; other versions write nothing.
 				if (NativeMethods.CompareADXStrings(vsVersion, "8.0") || NativeMethods.CompareADXStrings(vsVersion, "9.0"))
 				{
 					s = Convert.ToString(TemplateProcessor.GetType().InvokeMember("GetTemplate", 
@@ -544,6 +545,7 @@ namespace ObroVik.IE.Wizard
 						sw.WriteLine(s[i]);
 					sw.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(TemplateProcessor);
 					return Path.Combine(destdir, 
 						Path.GetFileNameWithoutExtension(newItemName) + ".h");
 				} 
@@ -590,7 +592,7 @@ namespace ObroVik.IE.Wizard
 
 				string rootNamespace = projectName;
 				string className = Path.GetFileNameWithoutExtension(newItemName);
-				String[] s = null;
+				String[] s = new String[0];
 				if (NativeMethods.CompareADXStrings(vsVersion, "8.0") || 
 					NativeMethods.CompareADXStrings(vsVersion, "9.0"))
 				{
@@ -624,6 +626,7 @@ namespace ObroVik.IE.Wizard
 						sw.WriteLine(s[i]);
 					sw.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(TemplateProcessor);
 					return Path.Combine(destdir, newItemName);
 				} 
 				else
@@ -718,6 +721,7 @@ namespace ObroVik.IE.Wizard
 						sw.WriteLine(s[i]);
 					sw.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(TemplateProcessor);
 					return Path.Combine(destdir, newItemName);
 				} 
 				else

@@ -24,8 +24,7 @@ namespace ObroVik.IE.Wizard
 			try
 			{
 				// The template generator is a registered COM class, created by ProgID and called
-				// late bound. It is released on failure or on an empty template; a successful
-				// render returns without releasing it.
+				// late bound. It is released on every path, once the file is written on success.
 				Type templateType = Type.GetTypeFromProgID("ADXIEUtils.TemplateGenerator", false);
 				if (templateType == null)
 					throw(new System.Exception("Class TemplateGenerator is not registered."));
@@ -93,6 +92,7 @@ namespace ObroVik.IE.Wizard
 					}
 					writer.Close();
 					fs.Close();
+					Marshal.ReleaseComObject(_template);
 					return Path.Combine(destdir, newItemName);
 				}
 				else
@@ -283,6 +283,7 @@ namespace ObroVik.IE.Wizard
 			if (File.Exists(fileName))
 			{
 				FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+				IntPtr pk = IntPtr.Zero;
 				if (fileStream != null)
 				{
 					try
@@ -293,9 +294,9 @@ namespace ObroVik.IE.Wizard
 						int tokenSize = 0;
 
 						// The public key is copied to unmanaged memory for
-						// StrongNameTokenFromPublicKey. Both this block and the token buffer are
-						// freed after the conversion.
-						IntPtr pk = Marshal.AllocHGlobal(snk.PublicKey.Length);
+						// StrongNameTokenFromPublicKey. The token buffer is freed after the
+						// conversion; this block and the file are released in finally.
+						pk = Marshal.AllocHGlobal(snk.PublicKey.Length);
 						Marshal.Copy(snk.PublicKey, 0, pk, snk.PublicKey.Length);
 
 						if (StrongNameTokenFromPublicKey(pk, snk.PublicKey.Length, ref tokenPtr, ref tokenSize))
@@ -313,14 +314,16 @@ namespace ObroVik.IE.Wizard
 							}
 						}
 						else MessageBox.Show(this, "Public key token extracting error (ErrorCode: " + Marshal.GetLastWin32Error().ToString() + ").", "ObroVik .NET Wizard", MessageBoxButtons.OK, MessageBoxIcon.Error);
-						Marshal.FreeHGlobal(pk);
 						StrongNameFreeBuffer(tokenPtr);
-					
-						fileStream.Close();
 					}
 					catch(Exception exc) 
 					{
 						NativeMethods.DoError(this, exc);
+					}
+					finally
+					{
+						Marshal.FreeHGlobal(pk);
+						fileStream.Close();
 					}
 				}
 			}

@@ -328,6 +328,7 @@ namespace ObroVik.IE.Wizard
 															 sdkRoot);
 							break;
 						default:
+							this.application.SuppressUI = suppooseUI;
 							throw new Exception("Unsupported project type.");
 					}
 

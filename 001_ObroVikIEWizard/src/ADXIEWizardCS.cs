@@ -83,7 +83,7 @@ namespace ObroVik.IE.Wizard
                     "    <Reference Include=\"System.Xml\">^" +
                     "      <HintPath>$(Framework)\\System.Xml.dll</HintPath>^" +
                     "    </Reference>^" +
-                    "    <Reference Include=\"System.Xml\">^" +
+                    "    <Reference Include=\"System.Windows.Forms\">^" +
                     "      <HintPath>$(Framework)\\System.Windows.Forms.dll</HintPath>^" +
                     "    </Reference>^" +
                     "  </ItemGroup>^" +
@@ -127,7 +127,7 @@ namespace ObroVik.IE.Wizard
                     "    <Reference Include=\"System.Xml\">^" +
                     "      <HintPath>$(Framework)\\System.Xml.dll</HintPath>^" +
                     "    </Reference>^" +
-                    "    <Reference Include=\"System.Xml\">^" +
+                    "    <Reference Include=\"System.Windows.Forms\">^" +
                     "      <HintPath>$(Framework)\\System.Windows.Forms.dll</HintPath>^" +
                     "    </Reference>^" +
                     "  </ItemGroup>^" +
@@ -154,9 +154,8 @@ namespace ObroVik.IE.Wizard
                 fileName = Path.Combine(Path.GetDirectoryName(filename), "temp.dll");
                 try
                 {
-                    // File.Copy does not overwrite. If temp.dll already exists, the copy fails
-                    // silently and the existing temp.dll is read instead.
-                    File.Copy(filename, fileName);
+                    // File.Copy overwrites a temp.dll left from an earlier run.
+                    File.Copy(filename, fileName, true);
                 }
                 catch { }
 
@@ -324,7 +323,7 @@ namespace ObroVik.IE.Wizard
                         builderFolder.Append("\r\n    {");
                         builderFolder.Append("\r\n        \"_" + id + "\"");
                         builderFolder.Append("\r\n        {");
-                        builderFolder.Append("\r\n        \"Name\" = \"8:adxregaddin.exe\"");
+                        builderFolder.Append("\r\n        \"Name\" = \"8:" + Path.GetFileName(pathMSHTML) + "\"");
                         builderFolder.Append("\r\n        \"Attributes\" = \"3:512\"");
                         builderFolder.Append("\r\n        }");
                         builderFolder.Append("\r\n    }");

@@ -39,9 +39,10 @@ namespace ObroVik.IE.Wizard
 				Marshal.StructureToPtr(installRef, mem, false);
 				// Flag 1 asks the cache to refresh an assembly that is already installed.
 				hr = ac.InstallAssembly(1, assembly, mem);
-				// DestroyStructure frees the strings marshalled into the block, but the block from
-				// AllocHGlobal itself is not released here.
+				// DestroyStructure frees the strings marshalled into the block, FreeHGlobal the
+				// block itself.
 				Marshal.DestroyStructure(mem, typeof(FUSION_INSTALL_REFERENCE));
+				Marshal.FreeHGlobal(mem);
 				Marshal.ReleaseComObject(ac);
             }
             return hr;
@@ -66,6 +67,7 @@ namespace ObroVik.IE.Wizard
 				// HRESULT.
 				hr = ac.UninstallAssembly(0, assembly, mem, out dispo);
 				Marshal.DestroyStructure(mem, typeof(FUSION_INSTALL_REFERENCE));
+				Marshal.FreeHGlobal(mem);
 				Marshal.ReleaseComObject(ac);
             }
             return hr;

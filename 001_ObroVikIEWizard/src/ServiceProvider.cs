@@ -27,7 +27,7 @@ namespace ObroVik.IE.Wizard
 		}
 
 		/// <summary>
-		/// Only drops the reference. After this, GetService(Type) returns null.
+		/// Only drops the reference. After this, GetService returns null.
 		/// </summary>
 		public void Dispose()
 		{
@@ -72,6 +72,11 @@ namespace ObroVik.IE.Wizard
 			else if (guid.Equals(NativeMethods.IID_IObjectWithSite))
 			{
 				return this;
+			}
+
+			if (serviceProvider == null)
+			{
+				return null;
 			}
 
 			IntPtr guidPtr;

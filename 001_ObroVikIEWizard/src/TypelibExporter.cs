@@ -23,10 +23,12 @@ namespace ObroVik.IE.Wizard
 
         /// <summary>
         /// Called by the converter for each referenced assembly, so dependencies are exported
-        /// recursively into their own folders.
+        /// recursively into their own folders. TLBName is kept for the outer export.
         /// </summary>
         object ITypeLibExporterNotifySink.ResolveRef(Assembly asm) {
+            string outerTlbName = tlbName;
             ITypeLib typeLib = ExportAssembly(asm);
+            tlbName = outerTlbName;
             return typeLib;
         }
 

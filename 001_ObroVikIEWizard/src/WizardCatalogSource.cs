@@ -132,12 +132,16 @@ namespace ObroVik.IE.Wizard
 				repeat = true;
 				object vsDTE = null;
 				// GetActiveObject throws when no instance is registered as running. The exception
-				// is swallowed, so a null here means "not running". Only the 7.1 and 8.0 ProgIDs
+				// is swallowed, so a null here means "not running". The 7.1, 8.0 and 9.0 ProgIDs
 				// are probed.
 				try {vsDTE = Marshal.GetActiveObject("VisualStudio.DTE.7.1");} catch {} //VS 2003
 				if (vsDTE == null)
 				{
 					try {vsDTE = Marshal.GetActiveObject("VisualStudio.DTE.8.0");} catch {} //VS 2005
+				}
+				if (vsDTE == null)
+				{
+					try {vsDTE = Marshal.GetActiveObject("VisualStudio.DTE.9.0");} catch {} //VS 2008
 				}
 				if (vsDTE != null)
 				{
@@ -685,7 +689,7 @@ namespace ObroVik.IE.Wizard
 						this.DeleteFile(System.IO.Path.Combine(wizDataWizardPathCS, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
 
 						// The IE subfolder is tried before its parent. Each is removed only when
-						// it has no files directly inside it.
+						// it is empty.
 						this.DeleteDirectory(System.IO.Path.Combine(wizDataWizardPathCS, "ObroVikItems\\IE"), false);
 						this.DeleteDirectory(System.IO.Path.Combine(wizDataWizardPathCS, "ObroVikItems"), false);
 					}
@@ -788,7 +792,7 @@ namespace ObroVik.IE.Wizard
 						Directory.Delete(dirPath, true);
 					else
 						if(Directory.GetFiles(dirPath).Length == 0)
-							Directory.Delete(dirPath, true);
+							Directory.Delete(dirPath, false);
 				}
 				catch {}
 			}

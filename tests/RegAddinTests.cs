@@ -40,7 +40,7 @@ public class RegAddinTests
 		string dir = TestHost.NewFolder();
 		string output;
 		int code = TestHost.Run(Exe, Path.Combine(dir, "reg"), out output, mode, Path.Combine(TestHost.BinDir, "ObroVik.IEWizard.dll"), Path.Combine(dir, "IEWizard.tlb"));
-		Assert.Equal(0, code);
+		Assert.Equal(1, code);
 		Assert.Equal("The method or operation is not implemented.", output.Trim());
 		Assert.False(File.Exists(Path.Combine(dir, "IEWizard.tlb")));
 	}

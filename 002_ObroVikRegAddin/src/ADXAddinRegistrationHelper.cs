@@ -16,7 +16,7 @@ namespace ObroVik.RegAddin
 		/// <summary>
 		/// The first argument selects the mode: "/regasm" only test-loads args[1], "/r" registers,
 		/// and any other value unregisters. Errors, including too few arguments, are written to the
-		/// console, not shown in a dialog.
+		/// console, not shown in a dialog, and the process exits with code 1.
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
@@ -39,6 +39,7 @@ namespace ObroVik.RegAddin
 			catch(System.Exception e)
 			{
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
 			}
 		} 
 	}

@@ -532,28 +532,34 @@ namespace ObroVik.RegAddin
 
 			ProcessStrings(ref strWhatHappened, ref strWhereHappened, ref strMoreDetails);
 
+			MessageBoxDefaultButton objDefaultButton = MessageBoxDefaultButton.Button1;
+			if (defaultButton == UserErrorDefaultButton.Button2)
+				objDefaultButton = MessageBoxDefaultButton.Button2;
+			else if (defaultButton == UserErrorDefaultButton.Button3)
+				objDefaultButton = MessageBoxDefaultButton.Button3;
+
 			objIcon = icon;
 			switch(objIcon)
 			{
 				case MessageBoxIcon.Hand:
 					objResult = MessageBox.Show(strWhatHappened + "\n\r" + strMoreDetails, strWhereHappened, 
-						                        MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						                        buttons, MessageBoxIcon.Hand, objDefaultButton);
 					break;
 				case MessageBoxIcon.Exclamation: 
 					objResult = MessageBox.Show(strWhatHappened + "\n\r"  + strMoreDetails, strWhereHappened, 
-						                        MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						                        buttons, MessageBoxIcon.Exclamation, objDefaultButton);
 					break;
 				case MessageBoxIcon.Asterisk:
 					objResult = MessageBox.Show(strWhatHappened + "\n\r" + strMoreDetails, strWhereHappened, 
-						                        MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+						                        buttons, MessageBoxIcon.Asterisk, objDefaultButton);
 					break;
 				case MessageBoxIcon.Question: 
 					objResult = MessageBox.Show(strWhatHappened + "\n\r" + strMoreDetails, strWhereHappened, 
-						                        MessageBoxButtons.OK, MessageBoxIcon.Question);
+						                        buttons, MessageBoxIcon.Question, objDefaultButton);
 					break;
 				default: 
 					objResult = MessageBox.Show(strWhatHappened + "\n\r" + strMoreDetails, strWhereHappened, 
-						                        MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						                        buttons, MessageBoxIcon.Hand, objDefaultButton);
 					break;
 			}
 			return objResult;

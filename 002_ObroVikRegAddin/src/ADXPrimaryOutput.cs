@@ -19,8 +19,12 @@ namespace ObroVik.RegAddin
 		[DllImport("oleaut32.dll", CharSet=CharSet.Unicode, PreserveSig=false)]
 		private static extern void RegisterTypeLib(ITypeLib ptlib, [MarshalAs(UnmanagedType.LPWStr)] string szFullPath, [MarshalAs(UnmanagedType.LPWStr)] string szHelpDir);
 
-		[DllImport("oleaut32.dll", CharSet=CharSet.Unicode, PreserveSig=false)]
-		private static extern void UnRegisterTypeLib(ref Guid g, ushort wVerMajor, ushort wVerMinor, int LCID, System.Runtime.InteropServices.ComTypes.SYSKIND syskind);
+		/// <summary>
+		/// Returns its HRESULT: a type library that was never registered does not stop the
+		/// assembly's own unregistration.
+		/// </summary>
+		[DllImport("oleaut32.dll", CharSet=CharSet.Unicode)]
+		private static extern int UnRegisterTypeLib(ref Guid g, ushort wVerMajor, ushort wVerMinor, int LCID, System.Runtime.InteropServices.ComTypes.SYSKIND syskind);
 
 		private static CultureInfo wizardLocalization = CultureInfo.InvariantCulture;
 

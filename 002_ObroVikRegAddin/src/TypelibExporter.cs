@@ -27,12 +27,12 @@ namespace ObroVik.RegAddin
 		}
 
 		/// <summary>
-		/// Referenced assemblies are converted by this same exporter, so it also serves as their
-		/// notify sink and name provider.
+		/// Each referenced assembly is converted by an exporter of its own, into a .tlb named
+		/// after it beside this one, so the files don't overwrite each other.
 		/// </summary>
 		object ITypeLibExporterNotifySink.ResolveRef(Assembly asm)
 		{
-			ITypeLib objIT = this.ExportAssembly(asm);
+			ITypeLib objIT = new TypelibExporter(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tlbFullName), asm.GetName().Name + ".tlb")).ExportAssembly(asm);
 			return objIT;
 		}
 

@@ -33,6 +33,9 @@ public class PelteLorTests
 		Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Bin")));
 	}
 
+	/// <summary>
+	/// Another product's folder in the shared ObroVikItems stays, with its files.
+	/// </summary>
 	[Fact]
 	public void UninstallRemovesTemplatesUtilsKeysLibraryAndTheProductKeys()
 	{
@@ -44,11 +47,16 @@ public class PelteLorTests
 		RegistryFiles.SetValue(reg, Product, "VS2005", "1");
 		Key(reg, HKCU, UserProduct);
 		File.WriteAllText(Path.Combine(dir, "Bin/ObroVik.IE.dll"), "");
+		string other = Path.Combine(items[1], "ObroVikItems/Other");
+		Directory.CreateDirectory(other);
+		File.WriteAllText(Path.Combine(other, "Other.vsz"), "");
 		string output;
 		Assert.Equal(0, TestHost.Run(Exe, reg, out output, "Uninstall", dir, "1", "1"));
 
-		foreach (string folder in items)
-			Assert.Equal(new string[] { Path.Combine(folder, "Other.vsz") }, Directory.GetFileSystemEntries(folder));
+		Assert.Equal(new string[] { Path.Combine(items[0], "Other.vsz") }, Directory.GetFileSystemEntries(items[0]));
+		Assert.Equal(new string[] { Path.Combine(items[1], "Other.vsz") }, Directory.GetFiles(items[1]));
+		Assert.Equal(new string[] { other }, Directory.GetFileSystemEntries(Path.Combine(items[1], "ObroVikItems")));
+		Assert.True(File.Exists(Path.Combine(other, "Other.vsz")));
 		Assert.False(Directory.Exists(Path.Combine(reg, "ClassesRoot/adxieutils.wizardgenerator")));
 		Assert.False(Directory.Exists(Path.Combine(reg, "ClassesRoot/clsid/{ad1d8f68-ec50-4c74-8ef9-a7a2b6be441a}")));
 		Assert.False(File.Exists(Path.Combine(dir, "Bin/ObroVik.IE.dll")));

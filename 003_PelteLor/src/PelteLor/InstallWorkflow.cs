@@ -330,6 +330,7 @@ namespace PelteLor
                                 process.StartInfo.Arguments = "/setup";
                                 process.Start();
                                 process.WaitForExit();
+                                process.Close();
                             }
                             catch {}
                         }
@@ -354,6 +355,7 @@ namespace PelteLor
                                 process.StartInfo.Arguments = "/setup";
                                 process.Start();
                                 process.WaitForExit();
+                                process.Close();
                             }
                             catch {}
                         }
@@ -778,6 +780,7 @@ namespace PelteLor
                                         process.StartInfo.Arguments = "/setup";
                                         process.Start();
                                         process.WaitForExit();
+                                        process.Close();
                                     }
                                     catch {}
                                 }
@@ -809,6 +812,7 @@ namespace PelteLor
                                         process.StartInfo.Arguments = "/setup";
                                         process.Start();
                                         process.WaitForExit();
+                                        process.Close();
                                     }
                                     catch {}
                                 }
@@ -842,12 +846,11 @@ namespace PelteLor
                         Directory.Delete(dirPath, true);
                     else
                     {
-                        // Without force, the folder is removed only when it holds no files
-                        // directly; its subfolders are not counted, and the delete is recursive.
-                        // The caller therefore removes the inner IE folder before its
-                        // ObroVikItems parent.
+                        // Without force, the folder is removed only when it is empty; a
+                        // subfolder left in it makes the delete fail. The caller therefore
+                        // removes the inner IE folder before its ObroVikItems parent.
                         if (Directory.GetFiles(dirPath).Length == 0)
-                            Directory.Delete(dirPath, true);
+                            Directory.Delete(dirPath, false);
                     }
                 }
                 catch {}

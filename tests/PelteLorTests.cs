@@ -4,7 +4,7 @@ using System.Reflection;
 using Xunit;
 
 /// <summary>
-/// PelteLor (003) run as an installer runs it, each run on its own registry and temp folders,
+/// PelteLor run as an installer runs it, each run on its own registry and temp folders,
 /// then the rules under the jobs. The registry a run finds is written straight into Mono's
 /// registry files (one folder per key, lower case, values in values.xml).
 /// </summary>

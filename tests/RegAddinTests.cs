@@ -6,7 +6,7 @@ using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// The registration tool (002): its jobs run as a user runs them, then ADXRegistry's key walk,
+/// The registration tool (ObroVik.RegAddin): its jobs run as a user runs them, then ADXRegistry's key walk,
 /// in this process's own registry folder.
 /// </summary>
 public class RegAddinTests

@@ -22,10 +22,7 @@ namespace ObroVik.IE.Wizard
     using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
     using Constants = Microsoft.VisualStudio.OLE.Interop.Constants;
     using Configuration = EnvDTE.Configuration;
-    using IVCPostBuildEventTool = Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool;
-    using IVCPostBuildEventTool2 = Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool;
-    using IVCPreLinkEventTool = Microsoft.VisualStudio.VCProjectEngine.VCPreLinkEventTool;
-    using IVCPreLinkEventTool2 = Microsoft.VisualStudio.VCProjectEngine.VCPreLinkEventTool;
+    using Microsoft.VisualStudio.VCProjectEngine;
     using VSLangProj;
     using VSLangProj2;
     using VSLangProj80;
@@ -702,25 +699,25 @@ namespace ObroVik.IE.Wizard
                     for (int j = 1; j <= Count; j++)
                     {
                         Tool = Tools.GetType().InvokeMember("Item", System.Reflection.BindingFlags.InvokeMethod, null, Tools, new object[] { j });
-                        if (Tool is IVCPostBuildEventTool)
+                        if (Tool is VCPostBuildEventTool)
                         {
                             if (mode == ADXMode.Register)
                                 Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { false });
                             else if (mode == ADXMode.Unregister)
                                 Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { true });
                         }
-                        else if (Tool is IVCPreLinkEventTool)
+                        else if (Tool is VCPreLinkEventTool)
                         {
                             Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { false });
                         }
-                        else if (Tool is IVCPostBuildEventTool2)
+                        else if (Tool is VCPostBuildEventTool)
                         {
                             if (mode == ADXMode.Register)
                                 Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { false });
                             else if (mode == ADXMode.Unregister)
                                 Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { true });
                         }
-                        else if (Tool is IVCPreLinkEventTool2)
+                        else if (Tool is VCPreLinkEventTool)
                         {
                             Tool.GetType().InvokeMember("ExcludedFromBuild", System.Reflection.BindingFlags.SetProperty, null, Tool, new object[] { false });
                         }

@@ -165,7 +165,7 @@ namespace ObroVik.IE.Wizard
 
 					// UI is suppressed while files are generated. The previous setting is restored
 					// after the wizard finishes, whatever the result.
-					bool suppooseUI = this.application.SuppressUI;
+					bool suppressUI = this.application.SuppressUI;
 					this.application.SuppressUI = true;
 
 					// A wizard name matching none of the three keeps retval as it came in, and no
@@ -216,7 +216,7 @@ namespace ObroVik.IE.Wizard
 					if (retval == wizardResult.wizardResultSuccess)
 						SaveSolution();
 
-					this.application.SuppressUI = suppooseUI;
+					this.application.SuppressUI = suppressUI;
 
 				}
 				else
@@ -266,7 +266,7 @@ namespace ObroVik.IE.Wizard
 						}
 					}
 
-					bool suppooseUI = this.application.SuppressUI;
+					bool suppressUI = this.application.SuppressUI;
 					this.application.SuppressUI = true;
 
 					// The project Kind is compared in upper case, so the GUID case sent by the
@@ -328,14 +328,14 @@ namespace ObroVik.IE.Wizard
 															 sdkRoot);
 							break;
 						default:
-							this.application.SuppressUI = suppooseUI;
+							this.application.SuppressUI = suppressUI;
 							throw new Exception("Unsupported project type.");
 					}
 
 					if (retval == wizardResult.wizardResultSuccess)
 						SaveSolution();
 
-					this.application.SuppressUI = suppooseUI;
+					this.application.SuppressUI = suppressUI;
 						
 				}
 				else

@@ -395,7 +395,7 @@ namespace ObroVik.IE.Wizard
 		{
 			string name;
 			Reference reference = null;
-			object refConteiner = null;
+			object refContainer = null;
 			Project project = null;
 			try
 			{
@@ -407,15 +407,15 @@ namespace ObroVik.IE.Wizard
 				// ContainingProject.
 				if (lang == ADXProjectLang.CPP)
 				{
-					refConteiner = references.Parent;
-					project = refConteiner.GetType().InvokeMember(
+					refContainer = references.Parent;
+					project = refContainer.GetType().InvokeMember(
 						"Object", System.Reflection.BindingFlags.GetProperty, 
-						null, refConteiner, null) as Project;
+						null, refContainer, null) as Project;
 				}
 				else
 				{
 					project = references.ContainingProject as Project;
-					refConteiner = project.Object;
+					refContainer = project.Object;
 				}
 
 				string projectDir = System.IO.Path.GetDirectoryName(project.FullName);
@@ -460,7 +460,7 @@ namespace ObroVik.IE.Wizard
 		}
 
 		private void GeneratePIA(string interopName, string _namespace, ADXProjectLang lang, string piaFullName, References references, string tlbFullPath,
-			string tlbID, int major, int minor, int localID, string snFullPath, bool allowSigh, SortedList piaList, string interopDir)
+			string tlbID, int major, int minor, int localID, string snFullPath, bool allowSign, SortedList piaList, string interopDir)
 		{
 			string name;
 			Reference reference = null;
@@ -468,19 +468,19 @@ namespace ObroVik.IE.Wizard
 			{
 				string[] files;
 				string tlbimpFullPath = Path.Combine(Path.GetDirectoryName(snFullPath), "tlbimp.exe");
-				object refConteiner = null;
+				object refContainer = null;
 				Project project = null;
 				if (lang == ADXProjectLang.CPP)
 				{
-					refConteiner = references.Parent;
-					project = refConteiner.GetType().InvokeMember(
+					refContainer = references.Parent;
+					project = refContainer.GetType().InvokeMember(
 						"Object", System.Reflection.BindingFlags.GetProperty, 
-						null, refConteiner, null) as Project;
+						null, refContainer, null) as Project;
 				}
 				else
 				{
 					project = references.ContainingProject as Project;
-					refConteiner = project.Object;
+					refContainer = project.Object;
 				}
 				string projectDir = Path.GetDirectoryName(project.FullName);
 				string interopsDirFullPath = System.IO.Path.Combine(projectDir, interopDir);
@@ -531,19 +531,19 @@ namespace ObroVik.IE.Wizard
 						return;
 					try
 					{
-						if (allowSigh)
+						if (allowSign)
 						{
 							// The key pair is created only for signing the generated assembly. It
 							// is deleted in the finally block below, so it never stays in the
 							// interop folder, even when tlbimp fails.
-							CreateSNKFile(refConteiner, snFullPath, interopsDirFullPath, "pia");
+							CreateSNKFile(refContainer, snFullPath, interopsDirFullPath, "pia");
 							if (!File.Exists(snkFileName))
 								throw(new System.ApplicationException("Can't create a new key pair to sign the interop assembly."));
 						}
 						using(System.Diagnostics.Process proc = new System.Diagnostics.Process())
 						{
 							proc.StartInfo.FileName = tlbimpFullPath;
-							if (allowSigh)
+							if (allowSign)
 								proc.StartInfo.Arguments = "/nologo /silent " + 
 									"\"" + tlbFullPath + "\"" + 
 									" /keyfile:\"" + snkFileName + "\"" + 
@@ -665,7 +665,7 @@ namespace ObroVik.IE.Wizard
 			return found;
 		}
 
-		private SortedList AddPIAs(ADXProjectLang lang, TargetApplications targetApps, References references, string snFullPath, bool allowSigh,
+		private SortedList AddPIAs(ADXProjectLang lang, TargetApplications targetApps, References references, string snFullPath, bool allowSign,
 			bool ie5Support, string adxBinDir, string interopDir)
 		{
 			int tlbMaj, tlbMin, tlbLCID;
@@ -687,12 +687,12 @@ namespace ObroVik.IE.Wizard
 					if (FindPIA("{EAB22AC0-30C1-11CF-A7EB-0000C05BAE0B}", out tlbFullPath, out tlbID, out tlbMaj, out tlbMin, out tlbLCID, out piaFullName))
 					{
 						GeneratePIA("Interop.SHDocVw.dll", "Interop.SHDocVw", lang, piaFullName, references, tlbFullPath, tlbID, tlbMaj, tlbMin, 
-							tlbLCID, snFullPath, allowSigh, piaList, interopDir);
+							tlbLCID, snFullPath, allowSign, piaList, interopDir);
 					}
 					if (FindPIA("{3050F1C5-98B5-11CF-BB82-00AA00BDCE0B}", out tlbFullPath, out tlbID, out tlbMaj, out tlbMin, out tlbLCID, out piaFullName))
 					{
 						GeneratePIA("Interop.MSHTML.dll", "mshtml", lang, piaFullName, references, tlbFullPath, tlbID, tlbMaj, tlbMin, 
-							tlbLCID, snFullPath, allowSigh, piaList, interopDir);
+							tlbLCID, snFullPath, allowSign, piaList, interopDir);
 					}
 				}
 			}

@@ -292,7 +292,7 @@ namespace ObroVik.IE.Wizard
 					}
 
 					//find vc# path to reg
-					string wizardDataPathCS = GetVCShartItemsTemplatesPath(vsVersion);
+					string wizardDataPathCS = GetVCSharpItemsTemplatesPath(vsVersion);
 
 					//find vb path to reg
 					string wizardDataPathVB = GetVBItemsTemplatesPath(vsVersion);
@@ -301,7 +301,7 @@ namespace ObroVik.IE.Wizard
 					string wizardDataPathVC = GetVCItemsTemplatesPath(vsVersion);
 					
 					//find vj# path to reg
-					string wizardDataPathVJ = GetVJShartItemsTemplatesPath(vsVersion);
+					string wizardDataPathVJ = GetVJSharpItemsTemplatesPath(vsVersion);
 
 					string wizardDataPathChrome = GetChromeItemsTemplatesPath(vsVersion);
 
@@ -672,10 +672,10 @@ namespace ObroVik.IE.Wizard
 					}
 
 					//
-					string wizDataWizardPathCS = this.GetVCShartItemsTemplatesPath(vsVersion); //find vc# path to reg
+					string wizDataWizardPathCS = this.GetVCSharpItemsTemplatesPath(vsVersion); //find vc# path to reg
 					string wizDataWizardPathVB = this.GetVBItemsTemplatesPath(vsVersion); //find vb path to reg
 					string wizDataWizardPathVC = this.GetVCItemsTemplatesPath(vsVersion); //find vc path to reg
-					string wizDataWizardPathVJ = this.GetVJShartItemsTemplatesPath(vsVersion); //find vj# path to reg
+					string wizDataWizardPathVJ = this.GetVJSharpItemsTemplatesPath(vsVersion); //find vj# path to reg
 					string wizDataWizardPathChrome = this.GetChromeItemsTemplatesPath(vsVersion); //find Chrome path to reg
 
 					if (wizDataWizardPathCS != String.Empty) 
@@ -1195,7 +1195,7 @@ namespace ObroVik.IE.Wizard
 		}
 
 		//------------------------------------
-		private string GetVCShartItemsTemplatesPath(string vsVersion)
+		private string GetVCSharpItemsTemplatesPath(string vsVersion)
 		{
 			try
 			{
@@ -1257,7 +1257,7 @@ namespace ObroVik.IE.Wizard
 		}
 
 		//------------------------------------
-		private string GetVJShartItemsTemplatesPath(string vsVersion)
+		private string GetVJSharpItemsTemplatesPath(string vsVersion)
 		{
 			try
 			{
@@ -1420,13 +1420,13 @@ namespace ObroVik.IE.Wizard
 		}
 
 		//------------------------------------
-		private void WizardRegistration(string aseemblyName)
+		private void WizardRegistration(string assemblyName)
 		{
 			//
 			string installDir = this.Context.Parameters["Installation"];
 			string installBin = System.IO.Path.Combine(installDir, "Bin\\Package\\VS2005");
 
-			Assembly assembly = Assembly.LoadFrom(System.IO.Path.Combine(installBin, aseemblyName + ".dll"));
+			Assembly assembly = Assembly.LoadFrom(System.IO.Path.Combine(installBin, assemblyName + ".dll"));
 
 			RegistrationServices regService = new RegistrationServices();
 			// SetCodeBase records the file location, so COM loads the wizard from
@@ -1437,12 +1437,12 @@ namespace ObroVik.IE.Wizard
 		}
 
 		//------------------------------------
-		private void AssemblyRegistration(string aseemblyName)
+		private void AssemblyRegistration(string assemblyName)
 		{
 			string installDir = this.Context.Parameters["Installation"];
 			string installBin = System.IO.Path.Combine(installDir, "Bin");
 
-			Assembly assembly = Assembly.LoadFrom(System.IO.Path.Combine(installBin, aseemblyName + ".dll"));
+			Assembly assembly = Assembly.LoadFrom(System.IO.Path.Combine(installBin, assemblyName + ".dll"));
 
 			// COM registration and the type library are done only when the assembly is not already
 			// in the GAC. The GAC add below runs either way.
@@ -1465,8 +1465,8 @@ namespace ObroVik.IE.Wizard
 				}
 
 				//add your controls to the GAC
-				GACInstall.AddAssemblyToCache(System.IO.Path.Combine(installBin, aseemblyName + ".dll"), 
-					System.IO.Path.Combine(installBin, aseemblyName + ".dll"));
+				GACInstall.AddAssemblyToCache(System.IO.Path.Combine(installBin, assemblyName + ".dll"), 
+					System.IO.Path.Combine(installBin, assemblyName + ".dll"));
 			}
 		}
 	}

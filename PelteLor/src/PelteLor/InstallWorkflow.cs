@@ -396,26 +396,26 @@ namespace PelteLor
                     // templates under an IDE that is no longer installed are not touched.
                     if (!CheckInstalledVSVersion(vsVersion, ref vsRoot))
                         continue;
-                    string VCShartItemsTemplatesPath = GetVCShartItemsTemplatesPath(vsVersion);
+                    string VCSharpItemsTemplatesPath = GetVCSharpItemsTemplatesPath(vsVersion);
                     string VBItemsTemplatesPath = GetVBItemsTemplatesPath(vsVersion);
                     string VCItemsTemplatesPath = GetVCItemsTemplatesPath(vsVersion);
-                    string VJShartItemsTemplatesPath = GetVJShartItemsTemplatesPath(vsVersion);
-                    string VCPPShartItemsTemplatesPath = GetChromeItemsTemplatesPath(vsVersion);
+                    string VJSharpItemsTemplatesPath = GetVJSharpItemsTemplatesPath(vsVersion);
+                    string ChromeItemsTemplatesPath = GetChromeItemsTemplatesPath(vsVersion);
                     
                     //CHECK FOR C#
-                    if (VCShartItemsTemplatesPath != String.Empty)
+                    if (VCSharpItemsTemplatesPath != String.Empty)
                     {
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "ADXIEBarWiz.vsz"));
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "CSharpADXIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "ADXIEBarWiz.vsz"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "CSharpADXIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
                         
                         // The IE folder goes first. Once its .vsdir file is deleted, it must be
                         // gone before ObroVikItems is tested for emptiness.
-                        DeleteDirectory(Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\IE"), false);
-                        DeleteDirectory(Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems"), false);
+                        DeleteDirectory(Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems\\IE"), false);
+                        DeleteDirectory(Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems"), false);
                     }
                     //CHECK FOR VB.NET
                     if (VBItemsTemplatesPath != String.Empty)
@@ -444,30 +444,30 @@ namespace PelteLor
                         DeleteDirectory(Path.Combine(VCItemsTemplatesPath, "ObroVikItems"), false);
                     }
                     //CHECK FOR Visual J#
-                    if (VJShartItemsTemplatesPath != String.Empty)
+                    if (VJSharpItemsTemplatesPath != String.Empty)
                     {
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "ADXIEBarWiz.vsz"));
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "VJProjectADXIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "ADXIEBarWiz.vsz"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "VJProjectADXIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
 
-                        DeleteDirectory(Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\IE"), false);
-                        DeleteDirectory(Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems"), false);
+                        DeleteDirectory(Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems\\IE"), false);
+                        DeleteDirectory(Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems"), false);
                     }
                     //CHECK FOR Chrome
-                    if (VCPPShartItemsTemplatesPath != String.Empty)
+                    if (ChromeItemsTemplatesPath != String.Empty)
                     {
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEBarWiz.vsz"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
-                        DeleteFile(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ADXIEModuleWiz.vsz"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ADXIEToolBandWiz.vsz"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ADXIEBarWiz.vsz"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ADXIEItems.vsdir"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"));
+                        DeleteFile(Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"));
 
-                        DeleteDirectory(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\IE"), false);
-                        DeleteDirectory(Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems"), false);
+                        DeleteDirectory(Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems\\IE"), false);
+                        DeleteDirectory(Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems"), false);
                     }
                     //CHECK FOR project templates
                     if (vsRoot != String.Empty)
@@ -531,11 +531,11 @@ namespace PelteLor
                     string vsVersion = versionsArray[i];
                     if (!CheckInstalledVSVersion(vsVersion, ref vsRoot))
                         continue;
-                    string VCShartItemsTemplatesPath = GetVCShartItemsTemplatesPath(vsVersion);
+                    string VCSharpItemsTemplatesPath = GetVCSharpItemsTemplatesPath(vsVersion);
                     string VBItemsTemplatesPath = GetVBItemsTemplatesPath(vsVersion);
                     string VCItemsTemplatesPath = GetVCItemsTemplatesPath(vsVersion);
-                    string VJShartItemsTemplatesPath = GetVJShartItemsTemplatesPath(vsVersion);
-                    string VCPPShartItemsTemplatesPath = GetChromeItemsTemplatesPath(vsVersion);
+                    string VJSharpItemsTemplatesPath = GetVJSharpItemsTemplatesPath(vsVersion);
+                    string ChromeItemsTemplatesPath = GetChromeItemsTemplatesPath(vsVersion);
                     byte[] packageGuidBytes = GuidList.guidOBDELIXPackagePkg.ToByteArray();
                     // This derives a second GUID from the package GUID by adding one to its last
                     // byte, e.g. a final byte of 0x41 becomes 0x42. Byte arithmetic here is
@@ -547,19 +547,19 @@ namespace PelteLor
                     // %RESOURCES%.
                     Guid packageGuid = new Guid(packageGuidBytes);
                     //CHECK FOR C#
-                    if (VCShartItemsTemplatesPath != String.Empty)
+                    if (VCSharpItemsTemplatesPath != String.Empty)
                     {
                         // Each GetItemData call takes an item type and 0. An empty result means no
                         // file is written for that item.
                         string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
-                            RenderFile(module, Path.Combine(VCShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(module, Path.Combine(VCSharpItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
                         string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
-                            RenderFile(band, Path.Combine(VCShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(band, Path.Combine(VCSharpItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
                         string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
-                            RenderFile(rootBar, Path.Combine(VCShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(rootBar, Path.Combine(VCSharpItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
                         string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
@@ -567,21 +567,21 @@ namespace PelteLor
                             // cpp, jsl, pas) before the file is rendered. Only .vsdir data gets
                             // this replacement; the .vsz templates are written as returned.
                             vsdir = vsdir.Replace("%SAFE_EXT%", "cs");
-                            RenderFile(vsdir, Path.Combine(VCShartItemsTemplatesPath, "CSharpADXIEItems.vsdir"), 
+                            RenderFile(vsdir, Path.Combine(VCSharpItemsTemplatesPath, "CSharpADXIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "cs");
-                            RenderFile(vsdirNet, Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirNet, Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "cs");
-                            RenderFile(vsdirIE, Path.Combine(VCShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirIE, Path.Combine(VCSharpItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
@@ -654,70 +654,70 @@ namespace PelteLor
                         }
                     }
                     //CHECK FOR Visual J#
-                    if (VJShartItemsTemplatesPath != String.Empty)
+                    if (VJSharpItemsTemplatesPath != String.Empty)
                     {
                         string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
-                            RenderFile(module, Path.Combine(VJShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(module, Path.Combine(VJSharpItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
                         string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
-                            RenderFile(band, Path.Combine(VJShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(band, Path.Combine(VJSharpItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
                         string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
-                            RenderFile(rootBar, Path.Combine(VJShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(rootBar, Path.Combine(VJSharpItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
                         string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "jsl");
-                            RenderFile(vsdir, Path.Combine(VJShartItemsTemplatesPath, "VJProjectADXIEItems.vsdir"), 
+                            RenderFile(vsdir, Path.Combine(VJSharpItemsTemplatesPath, "VJProjectADXIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "jsl");
-                            RenderFile(vsdirNet, Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirNet, Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "jsl");
-                            RenderFile(vsdirIE, Path.Combine(VJShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirIE, Path.Combine(VJSharpItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
                     //CHECK FOR Chrome
-                    if (VCPPShartItemsTemplatesPath != String.Empty)
+                    if (ChromeItemsTemplatesPath != String.Empty)
                     {
                         string module = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ModuleWizard, 0 }));
                         if (module != "")
-                            RenderFile(module, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(module, Path.Combine(ChromeItemsTemplatesPath, "ADXIEModuleWiz.vsz"), new string[] { }, new string[] { });
                         string band = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.ToolBandWizard, 0 }));
                         if (band != "")
-                            RenderFile(band, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(band, Path.Combine(ChromeItemsTemplatesPath, "ADXIEToolBandWiz.vsz"), new string[] { }, new string[] { });
                         string rootBar = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.BarWizard, 0 }));
                         if (rootBar != "")
-                            RenderFile(rootBar, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
+                            RenderFile(rootBar, Path.Combine(ChromeItemsTemplatesPath, "ADXIEBarWiz.vsz"), new string[] { }, new string[] { });
                         string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.LanguageItems, 0 }));
                         if (vsdir != "")
                         {
                             vsdir = vsdir.Replace("%SAFE_EXT%", "pas");
-                            RenderFile(vsdir, Path.Combine(VCPPShartItemsTemplatesPath, "ADXIEItems.vsdir"), 
+                            RenderFile(vsdir, Path.Combine(ChromeItemsTemplatesPath, "ADXIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirNet = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.CommonItems, 0 }));
                         if (vsdirNet != "")
                         {
                             vsdirNet = vsdirNet.Replace("%SAFE_EXT%", "pas");
-                            RenderFile(vsdirNet, Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirNet, Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                         string vsdirIE = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetItemData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)WizardItemKind.IEItems, 0 }));
                         if (vsdirIE != "")
                         {
                             vsdirIE = vsdirIE.Replace("%SAFE_EXT%", "pas");
-                            RenderFile(vsdirIE, Path.Combine(VCPPShartItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
+                            RenderFile(vsdirIE, Path.Combine(ChromeItemsTemplatesPath, "ObroVikItems\\IE\\ObroVikIEItems.vsdir"), 
                                 new string[] { "%RESOURCES%" }, new string[] { (Globals.ToUpperADXString(packageGuid.ToString("B"))) });
                         }
                     }
@@ -867,11 +867,11 @@ namespace PelteLor
             if (File.Exists(vsFile))
             {
                 vsdirFileS = new FileStream(vsFile, FileMode.Open, FileAccess.Read);
-                string tempFleName = Path.GetFileName(vsFile);
+                string tempFileName = Path.GetFileName(vsFile);
                 // The temp file sits in the same folder as "tmp" plus the file name, e.g.
                 // "x.vsdir" becomes "tmpx.vsdir". Any existing file of that name is overwritten.
-                tempFleName = Path.GetDirectoryName(vsFile) + "\\tmp" + tempFleName;
-                vsdirTempFileS = new FileStream(tempFleName, FileMode.Create, FileAccess.Write);
+                tempFileName = Path.GetDirectoryName(vsFile) + "\\tmp" + tempFileName;
+                vsdirTempFileS = new FileStream(tempFileName, FileMode.Create, FileAccess.Write);
                 if (vsdirFileS != null && vsdirTempFileS != null)
                 {
                     string readString = "";
@@ -929,10 +929,10 @@ namespace PelteLor
                         // The copy runs only after both readers and writers are closed, so the
                         // temp file is complete and the source is no longer open when it is
                         // overwritten.
-                        File.Copy(tempFleName, vsFile, true);
+                        File.Copy(tempFileName, vsFile, true);
                         try
                         {
-                            File.Delete(tempFleName);
+                            File.Delete(tempFileName);
                         }
                         catch {}
                     }
@@ -1000,9 +1000,9 @@ namespace PelteLor
             if (File.Exists(vsFile))
             {
                 vsdirFileS = new FileStream(vsFile, FileMode.Open, FileAccess.Read);
-                string tempFleName = Path.GetFileName(vsFile);
-                tempFleName = Path.GetDirectoryName(vsFile) + "\\tmp" + tempFleName;
-                vsdirTempFileS = new FileStream(tempFleName, FileMode.Create, FileAccess.Write);
+                string tempFileName = Path.GetFileName(vsFile);
+                tempFileName = Path.GetDirectoryName(vsFile) + "\\tmp" + tempFileName;
+                vsdirTempFileS = new FileStream(tempFileName, FileMode.Create, FileAccess.Write);
                 if (vsdirFileS != null && vsdirTempFileS != null)
                 {
                     string readString = "";
@@ -1058,10 +1058,10 @@ namespace PelteLor
                     vsdirTempFileS.Close();
                     if (success)
                     {
-                        File.Copy(tempFleName, vsFile, true);
+                        File.Copy(tempFileName, vsFile, true);
                         try
                         {
-                            File.Delete(tempFleName);
+                            File.Delete(tempFileName);
                         }
                         catch {}
                     }
@@ -1235,7 +1235,7 @@ namespace PelteLor
             return vsVersions;
         }
 
-        private static string GetVCShartItemsTemplatesPath(string vsVersion)
+        private static string GetVCSharpItemsTemplatesPath(string vsVersion)
         {
             try
             {
@@ -1292,7 +1292,7 @@ namespace PelteLor
             return String.Empty;
         }
 
-        private static string GetVJShartItemsTemplatesPath(string vsVersion)
+        private static string GetVJSharpItemsTemplatesPath(string vsVersion)
         {
             try
             {
@@ -1444,12 +1444,12 @@ namespace PelteLor
             }
         }
         
-        private static void WizardRegistration(string installPath, string aseemblyName)
+        private static void WizardRegistration(string installPath, string assemblyName)
         {
             string resourceWizardUIDestDir = Path.Combine(installPath, "Bin\\Package\\VS2005");
 
             // The wizard is loaded from Bin\Package\VS2005 under the install path, not from Bin.
-            Assembly asm = Assembly.LoadFrom(Path.Combine(resourceWizardUIDestDir, aseemblyName + ".dll"));
+            Assembly asm = Assembly.LoadFrom(Path.Combine(resourceWizardUIDestDir, assemblyName + ".dll"));
 
             RegistrationServices regSrv = new RegistrationServices();
             // SetCodeBase records the file path in the COM registration so COM can load the wizard
@@ -1460,10 +1460,10 @@ namespace PelteLor
             SetFullPathForMscoree(asm, regSrv, String.Empty);
         }
         
-        private static void AssemblyRegistration(string installPath, string aseemblyName)
+        private static void AssemblyRegistration(string installPath, string assemblyName)
         {
             string vsExe = Path.Combine(installPath, "Bin");
-            Assembly asm = Assembly.LoadFrom(Path.Combine(vsExe, aseemblyName + ".dll"));
+            Assembly asm = Assembly.LoadFrom(Path.Combine(vsExe, assemblyName + ".dll"));
             if (asm != null)
             {
                 // COM registration and type library export happen only when the assembly is not
@@ -1490,7 +1490,7 @@ namespace PelteLor
                         RegisterTypeLib(iblTypeLib, exp.TLBName, Path.GetDirectoryName(exp.TLBName));
                 }
 
-                GACInstall.AddAssemblyToCache(Path.Combine(vsExe, aseemblyName + ".dll"), Path.Combine(vsExe, aseemblyName + ".dll"));
+                GACInstall.AddAssemblyToCache(Path.Combine(vsExe, assemblyName + ".dll"), Path.Combine(vsExe, assemblyName + ".dll"));
 
                 // Creates an empty marker key named after the assembly's full name under the
                 // installed-products path; disposing it writes nothing further.

@@ -355,7 +355,7 @@ namespace ObroVik.IE.Wizard
                                         {
                                             try
                                             {
-                                                reference = (Reference)references.Item(i);
+                                                reference = references.Item(i);
                                                 if (reference != null)
                                                 {
                                                     refName = reference.Name;
@@ -612,7 +612,7 @@ namespace ObroVik.IE.Wizard
         {
             for(int i = 1; i <= currentProject.ConfigurationManager.Count; i++)
             {
-                Configuration configuration = (Configuration)currentProject.ConfigurationManager.Item(i, currentProject.ConfigurationManager.ActiveConfiguration.PlatformName);
+                Configuration configuration = currentProject.ConfigurationManager.Item(i, currentProject.ConfigurationManager.ActiveConfiguration.PlatformName);
                 if (IndexOfADXString(configuration.ConfigurationName, solutionBuild.ActiveConfiguration.Name) >= 0)
                 {
                     if (mode == ADXMode.Register)
@@ -985,7 +985,7 @@ namespace ObroVik.IE.Wizard
 
         public int IdIcoLogoForAboutbox(out uint pIdIco)
         {
-            pIdIco = NativeMethods.ADXNameId; ;
+            pIdIco = NativeMethods.ADXNameId;
             return VSConstants.S_OK;
         }
 

@@ -274,7 +274,7 @@ namespace ObroVik.IE.Wizard
 					// default case throws.
 					switch(NativeMethods.ToUpperADXString(type))
 					{
-						case "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}":
+						case ProjectGuids.CS_GUID_STRING:
 							retval = AddItemToCSharpProject(ieProject,
 															 projectItems, 
 															 ieDestination,
@@ -285,7 +285,7 @@ namespace ObroVik.IE.Wizard
 															 sdkRoot);
 							break;
 
-						case "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}":
+						case ProjectGuids.VB_GUID_STRING:
 							retval = AddItemToVBProject(ieProject, 
 														 projectItems, 
 														 ieDestination, 
@@ -296,7 +296,7 @@ namespace ObroVik.IE.Wizard
 														 sdkRoot);
 							break;
 
-						case "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}":
+						case ProjectGuids.CPP_GUID_STRING:
 							retval = AddItemToCppProject(ieProject, 
 															projectItems, 
 															ieDestination, 
@@ -317,7 +317,7 @@ namespace ObroVik.IE.Wizard
 															 customParams,
 															 sdkRoot);
 							break;
-						case "{656346D9-4656-40DA-A068-22D5425D4639}":
+						case ProjectGuids.CHROME_GUID_STRING:
 							retval = AddItemToChromeProject(ieProject,
 															 projectItems,
 															 ieDestination,

@@ -414,7 +414,7 @@ namespace ObroVik.IE.Wizard
 				}
 				else
 				{
-					project = references.ContainingProject as Project;
+					project = references.ContainingProject;
 					refContainer = project.Object;
 				}
 
@@ -479,7 +479,7 @@ namespace ObroVik.IE.Wizard
 				}
 				else
 				{
-					project = references.ContainingProject as Project;
+					project = references.ContainingProject;
 					refContainer = project.Object;
 				}
 				string projectDir = Path.GetDirectoryName(project.FullName);

@@ -83,7 +83,7 @@ namespace ObroVik.IE.Wizard
 				// For this kind only, the copy with the same file name under projectFolder\Temp is
 				// unregistered first. This clears its COM entries before the new build is
 				// registered.
-				if (NativeMethods.CompareADXStrings(kind, "{656346D9-4656-40DA-A068-22D5425D4639}"))
+				if (NativeMethods.CompareADXStrings(kind, ProjectGuids.CHROME_GUID_STRING))
 				{
 					string tempFolder = Path.Combine(projectFolder, "Temp");
 					if (Directory.Exists(tempFolder))
@@ -96,11 +96,11 @@ namespace ObroVik.IE.Wizard
 						}
 					}
 				}
-				// Only opMode 1 registers. Any other value stops after the unregistration above.
+				// Only ADXMode.Register registers. Any other value stops after the unregistration above.
 				switch (opMode)
 				{
-					case 1:
-						if (NativeMethods.CompareADXStrings(kind, "{656346D9-4656-40DA-A068-22D5425D4639}"))
+					case (int)ADXMode.Register:
+						if (NativeMethods.CompareADXStrings(kind, ProjectGuids.CHROME_GUID_STRING))
 						{
 							// SetCodeBase records the file location in the registry, so COM can
 							// find an assembly that is not in the global assembly cache.

@@ -30,7 +30,7 @@ namespace ObroVik.IE.Wizard
 			int handle)
 		{
 			// Case-sensitive comparison. Any other kind returns without doing anything.
-			if (kind == "{656346D9-4656-40DA-A068-22D5425D4639}")
+			if (kind == ProjectGuids.CHROME_GUID_STRING)
 			{
 				Evidence evidence = null;
 				AppDomain domain = null;

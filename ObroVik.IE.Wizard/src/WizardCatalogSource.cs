@@ -235,7 +235,7 @@ namespace ObroVik.IE.Wizard
 				{
 					if (regKey.CurrentKey != null)
 					{
-						regKey.CurrentKey.SetValue("VS2005", (int)1);
+						regKey.CurrentKey.SetValue("VS2005", 1);
 					}
 				}
 			}
@@ -252,7 +252,7 @@ namespace ObroVik.IE.Wizard
 				{
 					if (regKey.CurrentKey != null)
 					{
-						regKey.CurrentKey.SetValue("VS2008", (int)1);
+						regKey.CurrentKey.SetValue("VS2008", 1);
 					}
 				}
 			}
@@ -599,7 +599,7 @@ namespace ObroVik.IE.Wizard
 						{
 							string project = Convert.ToString(oWizGen.GetType().InvokeMember
 								("GetProjectData", BindingFlags.InvokeMethod, 
-								null, oWizGen, new object[] {0, 0}));
+								null, oWizGen, new object[] {(int) ADXIEProjectTypes.ModuleTemplate, 0}));
 							if (project != String.Empty)
 							{
 								// %INSTALLPATH% becomes the product's Bin folder, so the project
@@ -609,7 +609,7 @@ namespace ObroVik.IE.Wizard
 
 							project = Convert.ToString(oWizGen.GetType().InvokeMember
 								("GetProjectData", BindingFlags.InvokeMethod, 
-								null, oWizGen, new object[] {1, 0}));
+								null, oWizGen, new object[] {(int) ADXIEProjectTypes.VSDir, 0}));
 							if (project != String.Empty)
 							{
 								this.RenderFile(project, System.IO.Path.Combine(projectDataPath, "ADXIEProjects.vsdir"), new string[] {"%RESOURCES%"}, new string[] {NativeMethods.ToUpperADXString(resourcesGuid.ToString("B"))});

@@ -97,9 +97,9 @@ namespace ObroVik.IE.Wizard
 				// RegistryRoot ends in the IDE version. For example, "...\VisualStudio\9.0" keeps
 				// only its last three characters, "9.0". The checks below depend on this fixed
 				// three-character form.
-				string rr = application.RegistryRoot;
-				rr = rr.Remove(0, rr.Length - 3);
-                if (NativeMethods.CompareADXStrings(rr, "9.0"))
+				string vsVersion = application.RegistryRoot;
+				vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
+                if (NativeMethods.CompareADXStrings(vsVersion, "9.0"))
 				{
 					// The runtime version is read only for 9.0, and only when the host passes at
 					// least eight context parameters.
@@ -122,7 +122,7 @@ namespace ObroVik.IE.Wizard
 					{
 						if(lmReg.CurrentKey != null)
 						{
-							if(NativeMethods.CompareADXStrings(rr, "7.1"))
+							if(NativeMethods.CompareADXStrings(vsVersion, "7.1"))
 							{
 								sdkRoot = (string)lmReg.CurrentKey.GetValue("sdkInstallRootv1.1", string.Empty);
 								// For 7.1 the unversioned sdkInstallRoot value is the fallback
@@ -130,7 +130,7 @@ namespace ObroVik.IE.Wizard
 								if (sdkRoot == string.Empty)
 									sdkRoot = (string)lmReg.CurrentKey.GetValue("sdkInstallRoot", string.Empty);
 							}
-							else if(NativeMethods.CompareADXStrings(rr, "8.0"))
+							else if(NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 							{
 								sdkRoot = (string)lmReg.CurrentKey.GetValue("sdkInstallRootv2.0", string.Empty);
 							}
@@ -170,8 +170,8 @@ namespace ObroVik.IE.Wizard
 
 					// A wizard name matching none of the three keeps retval as it came in, and no
 					// project is created.
-					string wn = ((string)customParams[0]).Trim();
-					if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = ADXIEBARWIZ"))
+					string wizardName = ((string)customParams[0]).Trim();
+					if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADXIEBARWIZ"))
 					{
 						retval = NewProject(ADXNewProjectType.IEBar,
 							ieProject,
@@ -184,7 +184,7 @@ namespace ObroVik.IE.Wizard
 							adxAssembly,
 							sdkRoot);
 					}
-					else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = ADXIETOOLBANDWIZ"))
+					else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADXIETOOLBANDWIZ"))
 					{
 						retval = NewProject(ADXNewProjectType.IEToolBand,
 							ieProject,
@@ -197,7 +197,7 @@ namespace ObroVik.IE.Wizard
 							adxAssembly,
 							sdkRoot);
 					}
-					else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = ADXIEMODULEWIZ"))
+					else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADXIEMODULEWIZ"))
 					{
 						retval = NewProject(ADXNewProjectType.IEModule,
 							ieProject,
@@ -543,9 +543,9 @@ namespace ObroVik.IE.Wizard
 		/// Each assembly is generated only when its file is missing, so repeated runs leave
 		/// existing files alone.
 		/// </summary>
-		private void CheckForPIAs(ADXProjectLang lang, Project project, References refManager, string sdkRoot)
+		private void CheckForPIAs(ADXProjectLang lang, Project project, References references, string sdkRoot)
 		{	
-			string piaName = string.Empty;
+			string interopsDir = string.Empty;
 			string folder = string.Empty;
 			string root = Path.GetDirectoryName(project.FullName);			
 
@@ -553,16 +553,16 @@ namespace ObroVik.IE.Wizard
 			if (Directory.Exists(Path.Combine(root, @"OfficePIAs")))
 				folder = "OfficePIAs";
 
-			piaName = Path.Combine(root, folder);
-			if(!Directory.Exists(piaName))
-				Directory.CreateDirectory(piaName);
+			interopsDir = Path.Combine(root, folder);
+			if(!Directory.Exists(interopsDir))
+				Directory.CreateDirectory(interopsDir);
 			
 			int major; int minor; int lcid;
-			SortedList aList = new SortedList();
+			SortedList piaList = new SortedList();
 
-			if (!File.Exists(Path.Combine(piaName, "Interop.SHDocVw.dll")))
+			if (!File.Exists(Path.Combine(interopsDir, "Interop.SHDocVw.dll")))
 			{
-				string keyFileName = Path.Combine(piaName, "pia.snk");	
+				string keyFileName = Path.Combine(interopsDir, "pia.snk");	
 				try
 				{
 					// The first .snk file in the project folder is copied as pia.snk. GeneratePIA
@@ -576,12 +576,12 @@ namespace ObroVik.IE.Wizard
 						}
 						catch{}
 					}
-					string libFileName;
-					string outFileName;
-					string path;
-                    if (FindPIA("{EAB22AC0-30C1-11CF-A7EB-0000C05BAE0B}", out libFileName, out outFileName, out major, out minor, out lcid, out path))
+					string tlbFullPath;
+					string tlbID;
+					string piaFullName;
+                    if (FindPIA("{EAB22AC0-30C1-11CF-A7EB-0000C05BAE0B}", out tlbFullPath, out tlbID, out major, out minor, out lcid, out piaFullName))
 					{
-						GeneratePIA("Interop.SHDocVw.dll", "Interop.SHDocVw", lang, path, refManager, libFileName, outFileName, major, minor, lcid, Path.Combine(sdkRoot, @"Bin\sn.exe"), true, aList, folder);
+						GeneratePIA("Interop.SHDocVw.dll", "Interop.SHDocVw", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, lcid, Path.Combine(sdkRoot, @"Bin\sn.exe"), true, piaList, folder);
 					}
 				}
 				finally
@@ -598,9 +598,9 @@ namespace ObroVik.IE.Wizard
 
 			// The existence check uses Microsoft.mshtml.dll, while the name passed to GeneratePIA
 			// is Interop.MSHTML.dll.
-			if (!File.Exists(Path.Combine(piaName, "Microsoft.mshtml.dll")))
+			if (!File.Exists(Path.Combine(interopsDir, "Microsoft.mshtml.dll")))
 			{
-				string keyFileName = Path.Combine(piaName, "pia.snk");	
+				string keyFileName = Path.Combine(interopsDir, "pia.snk");	
 				try
 				{
 					string[] keyFiles = Directory.GetFiles(root, "*.snk");
@@ -608,16 +608,16 @@ namespace ObroVik.IE.Wizard
 					{
 						try
 						{
-							File.Copy(keyFiles[0], Path.Combine(piaName, "pia.snk"));
+							File.Copy(keyFiles[0], Path.Combine(interopsDir, "pia.snk"));
 						}
 						catch{}
 					}
-					string libFileName;
-					string outFileName;
-					string path;
-                    if (FindPIA("{3050F1C5-98B5-11CF-BB82-00AA00BDCE0B}", out libFileName, out outFileName, out major, out minor, out lcid, out path))
+					string tlbFullPath;
+					string tlbID;
+					string piaFullName;
+                    if (FindPIA("{3050F1C5-98B5-11CF-BB82-00AA00BDCE0B}", out tlbFullPath, out tlbID, out major, out minor, out lcid, out piaFullName))
 					{
-						GeneratePIA("Interop.MSHTML.dll", "Interop.MSHTML", lang, path, refManager, libFileName, outFileName, major, minor, lcid, Path.Combine(sdkRoot, @"Bin\sn.exe"), true, aList, folder);
+						GeneratePIA("Interop.MSHTML.dll", "Interop.MSHTML", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, lcid, Path.Combine(sdkRoot, @"Bin\sn.exe"), true, piaList, folder);
 					}
 				}
 				finally
@@ -648,8 +648,8 @@ namespace ObroVik.IE.Wizard
 		{
 			References references = null;
 			string refPath = string.Empty;
-			string adxPath = application.RegistryRoot;
-			adxPath = adxPath.Remove(0, adxPath.Length - 3);
+			string vsVersion = application.RegistryRoot;
+			vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
 			try
 			{
 				// The check is inside the try block, but its Failure return still exits the method
@@ -673,8 +673,8 @@ namespace ObroVik.IE.Wizard
 			}
 			catch{}			
 
-			string wn = ((string)customParams[0]).Trim();
-			if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEMODULEWIZ"))
+			string wizardName = ((string)customParams[0]).Trim();
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEMODULEWIZ"))
 			{
 				if (!IsModuleExists(refPath, projectItems))
 				{
@@ -687,7 +687,7 @@ namespace ObroVik.IE.Wizard
 						projectName,
 						false,
 						sdkRoot,
-                        adxPath,
+                        vsVersion,
 						null),
 					projectItems);
 				}
@@ -696,7 +696,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("It is not allowable to add more than one ADX IE Module to the ObroVik based project.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IETOOLBANDWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IETOOLBANDWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -709,7 +709,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-                            adxPath,
+                            vsVersion,
 							null),
 						projectItems);
 				}
@@ -718,7 +718,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("You should add the ADX IE Module first.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}	
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEBARWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEBARWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -731,7 +731,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-                            adxPath,
+                            vsVersion,
 							null),
 						projectItems);
 				}
@@ -754,8 +754,8 @@ namespace ObroVik.IE.Wizard
 		{
 			References references = null;
 			string refPath = string.Empty;
-			string adxPath = application.RegistryRoot;
-			adxPath = adxPath.Remove(0, adxPath.Length - 3);
+			string vsVersion = application.RegistryRoot;
+			vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
 			
 			try
 			{
@@ -777,8 +777,8 @@ namespace ObroVik.IE.Wizard
 
 			}
 			catch{}			
-			string wn = ((string)customParams[0]).Trim();
-			if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEMODULEWIZ"))
+			string wizardName = ((string)customParams[0]).Trim();
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEMODULEWIZ"))
 			{
 				if (!IsModuleExists(refPath, projectItems))
 				{
@@ -791,7 +791,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-                            adxPath),
+                            vsVersion),
 						projectItems);
 				}
 				else
@@ -799,7 +799,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("It is not allowable to add more than one ADX IE Module to the ObroVik based project.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IETOOLBANDWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IETOOLBANDWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -812,7 +812,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-                            adxPath),
+                            vsVersion),
 						projectItems);
 				}
 				else
@@ -820,7 +820,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("You should add the ADX IE Module first.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}	
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEBARWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEBARWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -833,7 +833,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-                            adxPath),
+                            vsVersion),
 						projectItems);
 				}
 				else
@@ -856,8 +856,8 @@ namespace ObroVik.IE.Wizard
 			References references = null;
 			string refInstalledDir = string.Empty;
 			string refPath = string.Empty;
-			string adxPath = application.RegistryRoot;
-			adxPath = adxPath.Remove(0, adxPath.Length - 3);
+			string vsVersion = application.RegistryRoot;
+			vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
 
 			try
 			{
@@ -885,13 +885,13 @@ namespace ObroVik.IE.Wizard
 				MessageBox.Show(ex.Message);
 			}
 
-			string wn = ((string)customParams[0]).Trim();
+			string wizardName = ((string)customParams[0]).Trim();
 			
 			// The active configuration is read before the item is added. It is not used further in
 			// this method.
 			object config = projectItems.ContainingProject.ConfigurationManager.ActiveConfiguration.Object;
 			
-			if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEMODULEWIZ"))
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEMODULEWIZ"))
 			{
 				if (!IsModuleExists(refPath, projectItems))
 				{
@@ -904,7 +904,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						RenderImplTemplateCpp(0, ADXTemplate.IEModuleSourceCpp,
 							"WIZARD_NAME = IEMODULEWIZ",
 							newItemName,
@@ -912,9 +912,9 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						projectItems,
-						adxPath,
+						vsVersion,
 						true);
 				}
 				else
@@ -922,7 +922,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("It is not allowable to add more than one ADX IE Module to the ObroVik based project.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IETOOLBANDWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IETOOLBANDWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -935,7 +935,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						RenderImplTemplateCpp(0, ADXTemplate.IEToolBandSourceCpp,
 							"WIZARD_NAME = IETOOLBANDWIZ",
 							newItemName,
@@ -943,9 +943,9 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						projectItems,
-						adxPath,
+						vsVersion,
 						true);
 				}
 				else
@@ -953,7 +953,7 @@ namespace ObroVik.IE.Wizard
 					MessageBox.Show("You should add the ADX IE Module first.", "ObroVik for IE", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}	
-			else if(NativeMethods.CompareADXStrings(wn, "WIZARD_NAME = IEBARWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEBARWIZ"))
 			{
 				if (IsModuleExists(refPath, projectItems))
 				{
@@ -966,7 +966,7 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						RenderImplTemplateCpp(0, ADXTemplate.IEBarSourceCpp,
 							"WIZARD_NAME = IEBARWIZ",
 							newItemName,
@@ -974,9 +974,9 @@ namespace ObroVik.IE.Wizard
 							projectName,
 							false,
 							sdkRoot,
-							adxPath),
+							vsVersion),
 						projectItems,
-						adxPath,
+						vsVersion,
 						true);
 				}
 				else

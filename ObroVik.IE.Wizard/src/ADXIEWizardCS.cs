@@ -289,8 +289,8 @@ namespace ObroVik.IE.Wizard
                         Assembly asm = Assembly.Load(bytesMSHTML);
 
                         // Add the file on build
-                        string scatterCLSID = asm.GetName().Name + ", Version=";
-                        scatterCLSID = scatterCLSID + asm.GetName().Version.ToString(4) + ", Culture=neutral, PublicKeyToken=";
+                        string asmDisplayName = asm.GetName().Name + ", Version=";
+                        asmDisplayName = asmDisplayName + asm.GetName().Version.ToString(4) + ", Culture=neutral, PublicKeyToken=";
                         byte[] pubKey = asm.GetName().GetPublicKeyToken();
                         for (int j = 0; j < pubKey.Length; j++)
                         {
@@ -299,7 +299,7 @@ namespace ObroVik.IE.Wizard
                             else
                                 PKT += "0" + pubKey[j].ToString("x");
                         }
-                        scatterCLSID += PKT;
+                        asmDisplayName += PKT;
                         // The path is written inside a quoted value, so each backslash is doubled.
                         pathMSHTML = pathMSHTML.Replace(@"\", @"\\");
 
@@ -318,7 +318,7 @@ namespace ObroVik.IE.Wizard
                         builderFolder.Append("\r\n{");
                         builderFolder.Append("\r\n\"AssemblyRegister\" = \"3:1\"");
                         builderFolder.Append("\r\n\"AssemblyIsInGAC\" = \"11:FALSE\"");
-                        builderFolder.Append("\r\n\"AssemblyAsmDisplayName\" = \"8:" + scatterCLSID + "\"");
+                        builderFolder.Append("\r\n\"AssemblyAsmDisplayName\" = \"8:" + asmDisplayName + "\"");
                         builderFolder.Append("\r\n    \"ScatterAssemblies\"");
                         builderFolder.Append("\r\n    {");
                         builderFolder.Append("\r\n        \"_" + id + "\"");

@@ -751,15 +751,15 @@ namespace ObroVik.IE.Wizard
 		private int GetAppVersion(string progID)
 		{
 			string current_version = string.Empty;
-			using(ADXRegistry reg_mapi = ADXRegistry.ClassesRoot.OpenKey(progID, false))
+			using(ADXRegistry regProgID = ADXRegistry.ClassesRoot.OpenKey(progID, false))
 			{
-				if (reg_mapi.CurrentKey != null)
+				if (regProgID.CurrentKey != null)
 				{
-					using(ADXRegistry reg_mapi1 = ADXRegistry.OpenSubKey(reg_mapi, "CurVer", false))
+					using(ADXRegistry regCurVer = ADXRegistry.OpenSubKey(regProgID, "CurVer", false))
 					{
-						if (reg_mapi1.CurrentKey != null)
+						if (regCurVer.CurrentKey != null)
 						{
-							current_version = (string)reg_mapi1.CurrentKey.GetValue(String.Empty, String.Empty);
+							current_version = (string)regCurVer.CurrentKey.GetValue(String.Empty, String.Empty);
 						}
 					}
 				}

@@ -17,7 +17,7 @@ namespace ObroVik.IE.Wizard
 			string newItemLocation, String newItemName, String productInstallDirectory, bool runSilent, 
 			Object[] customParams, String sdkRoot) 
 		{
-			References ref_ = null;
+			References references = null;
 			string adxAssemblyPath = String.Empty;
 			string vsVersion = application.RegistryRoot;
 			// RegistryRoot ends in the version, so keeping only the last three characters turns
@@ -32,26 +32,26 @@ namespace ObroVik.IE.Wizard
 					return EnvDTE.wizardResult.wizardResultFailure;
  
 				VSProject vsProject = projectItems.ContainingProject.Object as VSProject;
-				ref_ = vsProject.References;
+				references = vsProject.References;
 				// The reference is added only if Find does not already locate it, so running the
 				// wizard twice leaves a single reference.
-				object _reference = ref_.Find("ObroVik.IE.dll");
-				if (_reference == null)
+				object reference = references.Find("ObroVik.IE.dll");
+				if (reference == null)
 				{
 					// The Add, CopyLocal and SpecificVersion calls are late-bound through
 					// reflection rather than made through the typed References interface.
-					_reference = ref_.GetType().InvokeMember("Add",
-						BindingFlags.InvokeMethod, null, ref_, new Object[] {"ObroVik.IE.dll"});
-					_reference.GetType().InvokeMember("CopyLocal",
-						BindingFlags.SetProperty, null, _reference, new Object[]{false});
-					_reference.GetType().InvokeMember("SpecificVersion",
-						BindingFlags.SetProperty, null, _reference, new Object[]{false});
+					reference = references.GetType().InvokeMember("Add",
+						BindingFlags.InvokeMethod, null, references, new Object[] {"ObroVik.IE.dll"});
+					reference.GetType().InvokeMember("CopyLocal",
+						BindingFlags.SetProperty, null, reference, new Object[]{false});
+					reference.GetType().InvokeMember("SpecificVersion",
+						BindingFlags.SetProperty, null, reference, new Object[]{false});
 				}
 				// The resolved assembly path feeds IsModuleExists. If the try block failed, the
 				// path stays empty.
-				if (_reference != null)
-					adxAssemblyPath = Convert.ToString(_reference.GetType().InvokeMember("Path", 
-						BindingFlags.GetProperty, null, _reference, null));
+				if (reference != null)
+					adxAssemblyPath = Convert.ToString(reference.GetType().InvokeMember("Path", 
+						BindingFlags.GetProperty, null, reference, null));
 			}
 			catch 
 			{}
@@ -67,7 +67,7 @@ namespace ObroVik.IE.Wizard
 				if (!IsModuleExists(adxAssemblyPath, projectItems)) 
 				{
 					CheckForPIAs(ADXProjectLang.JSharp, 
-						projectItems.ContainingProject, ref_, 
+						projectItems.ContainingProject, references, 
 						sdkRoot);
 					return AddProjectItem(RenderTemplateJSharp(49, 
 						"WIZARD_NAME = IEMODULEWIZ", newItemName, 
@@ -89,7 +89,7 @@ namespace ObroVik.IE.Wizard
 				if (IsModuleExists(adxAssemblyPath, projectItems)) 
 				{
 					CheckForPIAs(ADXProjectLang.JSharp, 
-						projectItems.ContainingProject, ref_, 
+						projectItems.ContainingProject, references, 
 						sdkRoot);
 					return AddProjectItem(RenderTemplateJSharp(41, 
 						"WIZARD_NAME = IETOOLBANDWIZ", newItemName, 
@@ -109,7 +109,7 @@ namespace ObroVik.IE.Wizard
 				if (IsModuleExists(adxAssemblyPath, projectItems)) 
 				{
 					CheckForPIAs(ADXProjectLang.JSharp, 
-						projectItems.ContainingProject, ref_, 
+						projectItems.ContainingProject, references, 
 						sdkRoot);
 					return AddProjectItem(RenderTemplateJSharp(35, 
 						"WIZARD_NAME = IEBARWIZ", newItemName, newItemLocation, 
@@ -134,7 +134,7 @@ namespace ObroVik.IE.Wizard
 			Object[] customParams, String sdkRoot) 
 		{
 
-			References ref_ = null;
+			References references = null;
 			string vsVersion = application.RegistryRoot;
 			vsVersion = vsVersion.Remove(0, vsVersion.Length - 3);
 
@@ -144,10 +144,10 @@ namespace ObroVik.IE.Wizard
 					return EnvDTE.wizardResult.wizardResultFailure;
 
 				VSProject vsProject = projectItems.ContainingProject.Object as VSProject;
-				ref_ = vsProject.References;
+				references = vsProject.References;
 				// Unlike the J# path, this calls Add without Find first, and the returned
-				// reference is not used further.
-				Reference _reference = ref_.Add("ObroVik.IE.dll");
+				// reference is not used.
+				references.Add("ObroVik.IE.dll");
 			}
 			catch 
 			{}
@@ -159,7 +159,7 @@ namespace ObroVik.IE.Wizard
 			if (NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IECOMMANDWIZ")) 
 			{
 				CheckForPIAs(ADXProjectLang.Chrome, 
-					projectItems.ContainingProject, ref_, 
+					projectItems.ContainingProject, references, 
 					sdkRoot);
 				return AddChromeProjectItem(RenderTemplateChrome(29, 
 					"WIZARD_NAME = IECOMMANDWIZ", newItemName, 
@@ -168,7 +168,7 @@ namespace ObroVik.IE.Wizard
 			else if (NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IETOOLBANDWIZ")) 
 			{
 				CheckForPIAs(ADXProjectLang.Chrome, 
-					projectItems.ContainingProject, ref_, 
+					projectItems.ContainingProject, references, 
 					sdkRoot);
 				return AddChromeProjectItem(RenderTemplateChrome(42, 
 					"WIZARD_NAME = IETOOLBANDWIZ", newItemName, 
@@ -177,7 +177,7 @@ namespace ObroVik.IE.Wizard
 			else if (NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = IEBARWIZ")) 
 			{
 				CheckForPIAs(ADXProjectLang.Chrome, 
-					projectItems.ContainingProject, ref_, 
+					projectItems.ContainingProject, references, 
 					sdkRoot);
 				return AddChromeProjectItem(RenderTemplateChrome(36, "WIZARD_NAME = IEBARWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);

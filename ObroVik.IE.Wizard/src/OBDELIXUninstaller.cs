@@ -15,11 +15,11 @@ namespace ObroVik.IE.Wizard
 	internal class OBDELIXUninstaller {
 		public static void WizardUninstall(string assemblyfile) {
 			Evidence ev = null;
-			UnregistrationHelper eh = null;
+			UnregistrationHelper helper = null;
 			AppDomain destinationDomain = null;
 			AppDomain invokingDomain = null;
 			// A fresh name for each call keeps every temporary domain distinct.
-			string exeName = "OBDELIXUninstaller: " + Guid.NewGuid().ToString();
+			string domainName = "OBDELIXUninstaller: " + Guid.NewGuid().ToString();
 			string fullPath = System.IO.Path.GetFullPath(assemblyfile);
 			// A missing file is skipped silently and nothing is unregistered.
 			if (File.Exists(assemblyfile))
@@ -29,14 +29,14 @@ namespace ObroVik.IE.Wizard
 					// assembly, which lets the proxy returned from the other domain be cast back
 					// to UnregistrationHelper.
 					invokingDomain.AssemblyResolve += AssemblyResolveEventHandler;
-					destinationDomain = AppDomain.CreateDomain(exeName, ev);
+					destinationDomain = AppDomain.CreateDomain(domainName, ev);
 					if (destinationDomain == null)
 						throw new ApplicationException("Unable to create a new AppDomain.");
 					// The helper runs in its own domain so the loaded add-on assembly can be
 					// released again by unloading that domain; the file itself stays unlocked
 					// afterwards.
-					eh = destinationDomain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(UnregistrationHelper)).Location, typeof(UnregistrationHelper).FullName) as UnregistrationHelper;
-					eh.WizardUnregister(assemblyfile);
+					helper = destinationDomain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(UnregistrationHelper)).Location, typeof(UnregistrationHelper).FullName) as UnregistrationHelper;
+					helper.WizardUnregister(assemblyfile);
 				}
 				finally {
 					// The handler is removed and the domain unloaded even when unregistration
@@ -50,20 +50,20 @@ namespace ObroVik.IE.Wizard
 
 		public static void AssemblyUninstall(string assemblyfile) {
 			Evidence ev = null;
-			UnregistrationHelper eh = null;
+			UnregistrationHelper helper = null;
 			AppDomain destinationDomain = null;
 			AppDomain invokingDomain = null;
-			string exeName = "OBDELIXUninstaller: " + Guid.NewGuid().ToString();
+			string domainName = "OBDELIXUninstaller: " + Guid.NewGuid().ToString();
 			string fullPath = System.IO.Path.GetFullPath(assemblyfile);
 			if (File.Exists(assemblyfile))
 				try {
 					invokingDomain = AppDomain.CurrentDomain;
 					invokingDomain.AssemblyResolve += AssemblyResolveEventHandler;
-					destinationDomain = AppDomain.CreateDomain(exeName, ev);
+					destinationDomain = AppDomain.CreateDomain(domainName, ev);
 					if (destinationDomain == null)
 						throw new ApplicationException("Unable to create a new AppDomain.");
-					eh = destinationDomain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(UnregistrationHelper)).Location, typeof(UnregistrationHelper).FullName) as UnregistrationHelper;
-					eh.AssemblyUnregister(assemblyfile);
+					helper = destinationDomain.CreateInstanceFromAndUnwrap(Assembly.GetAssembly(typeof(UnregistrationHelper)).Location, typeof(UnregistrationHelper).FullName) as UnregistrationHelper;
+					helper.AssemblyUnregister(assemblyfile);
 				}
 				finally {
 					if (invokingDomain != null)

@@ -174,13 +174,11 @@ namespace ObroVik.RegAddin
 
 			// build method params
 			ParameterInfo[] objParameters = sf.GetMethod().GetParameters();
-			ParameterInfo objParameter;
 			sb.Append("(");
 			intParam = 0;
 
-			foreach (ParameterInfo objParameter_loopVariable in objParameters)
+			foreach (ParameterInfo objParameter in objParameters)
 			{
-				objParameter = objParameter_loopVariable;
 				intParam += 1;
 
 				if (intParam > 1)

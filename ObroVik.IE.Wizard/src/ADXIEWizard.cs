@@ -365,7 +365,7 @@ namespace ObroVik.IE.Wizard
 		private void ProcessClass(CodeClass _class, Type baseType, ref bool found)
 		{
 			Type type;
-			string fn;
+			string fullName;
 			CodeElement element = null;
 			CodeElements cels = null;
 			try 
@@ -385,17 +385,17 @@ namespace ObroVik.IE.Wizard
 					element = cels.Item(j);
 					if (element.Kind == vsCMElement.vsCMElementClass || element.Kind == vsCMElement.vsCMElementVCBase)
 					{
-						fn = element.FullName;
+						fullName = element.FullName;
 						// Native C++ names use "::". They are changed to dotted form so reflection
 						// can resolve them.
-						fn = fn.Replace("::", ".");
-						if (fn.IndexOf(".") == -1) // not is a namespace
-							fn = "ObroVik.IE." + fn; 
+						fullName = fullName.Replace("::", ".");
+						if (fullName.IndexOf(".") == -1) // not is a namespace
+							fullName = "ObroVik.IE." + fullName; 
 						// Lookup ignores case and does not throw. If the loaded assemblies cannot
 						// resolve the name, the assembly that defines baseType is tried next.
-						type = Type.GetType(fn, false, true);
+						type = Type.GetType(fullName, false, true);
 						if (type == null)
-							type = baseType.Assembly.GetType(fn, false, true);
+							type = baseType.Assembly.GetType(fullName, false, true);
 						if (type != null)
 						{
 							if (NativeMethods.IndexOfADXString(type.FullName, "ObroVik.IE") >= 0)

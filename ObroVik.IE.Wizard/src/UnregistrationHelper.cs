@@ -38,18 +38,18 @@ namespace ObroVik.IE.Wizard
 		}
 		public void AssemblyUnregister(string fileName) {
 			Assembly asm = System.Reflection.Assembly.LoadFrom(fileName);
-			int c = 0;
+			int refCount = 0;
 			try {
 				// The display name carries the processor architecture so the cache lookup matches
 				// one exact build, for example "...PublicKeyToken=...,
 				// processorArchitecture=MSIL".
-				c = GACInstall.GetReferenceCount(asm.FullName + ", processorArchitecture=" + asm.GetName().ProcessorArchitecture.ToString());
+				refCount = GACInstall.GetReferenceCount(asm.FullName + ", processorArchitecture=" + asm.GetName().ProcessorArchitecture.ToString());
 			}
 			catch { }
 			// Unregisters only when this is the last reference in the shared cache, or when the
-			// count is zero or could not be read; with two references (c = 2) this step is skipped
+			// count is zero or could not be read; with two references (refCount = 2) this step is skipped
 			// and only this file's reference is dropped below.
-			if (c - 1 <= 0) {
+			if (refCount - 1 <= 0) {
 				Guid tlbGuid = Marshal.GetTypeLibGuidForAssembly(asm);
 				try {
 					// Failures are ignored so that a type library that was never registered does
@@ -64,7 +64,7 @@ namespace ObroVik.IE.Wizard
 				RegistrationServices registrar = new RegistrationServices();
 				registrar.UnregisterAssembly(asm);
 			}
-			if (c > 0)
+			if (refCount > 0)
 				GACInstall.RemoveAssemblyFromCache(asm.FullName + ", processorArchitecture=" + asm.GetName().ProcessorArchitecture.ToString(), fileName);
 		}
 	}

@@ -247,7 +247,7 @@ namespace PelteLor
         {
             //CHECK VISUAL STUDIO RUNNING
             string vsRootFolder = string.Empty;
-            string vsExe = Path.Combine(installPath, "Bin");
+            string installBin = Path.Combine(installPath, "Bin");
             bool check = true;
             // Repeats until neither the 2005 nor the 2008 IDE is found in the running object
             // table. Cancel aborts the uninstall with an exception, before any files or registry
@@ -293,14 +293,14 @@ namespace PelteLor
             {
                 // Each removal step swallows its own errors, so a missing assembly or wizard does
                 // not stop the later steps.
-                OBDELIXUninstaller.AssemblyUninstall(Path.Combine(vsExe, "ObroVik.IE.dll"));
+                OBDELIXUninstaller.AssemblyUninstall(Path.Combine(installBin, "ObroVik.IE.dll"));
             }
             catch {}
 
             //UNINSTALL WIZARD ONLY
             try
             {
-                OBDELIXUninstaller.WizardUninstall(Path.Combine(vsExe, "Package\\VS2005\\ObroVik.IEWizard.dll"));
+                OBDELIXUninstaller.WizardUninstall(Path.Combine(installBin, "Package\\VS2005\\ObroVik.IEWizard.dll"));
             }
             catch {}
 
@@ -364,9 +364,9 @@ namespace PelteLor
             }
 
             //REMOVE THE FILE
-            if (Directory.Exists(vsExe))
+            if (Directory.Exists(installBin))
             {
-                DeleteFile(Path.Combine(vsExe, "ObroVik.IE.dll"));
+                DeleteFile(Path.Combine(installBin, "ObroVik.IE.dll"));
             }
 
             //REMOVE TEMPLATES
@@ -490,7 +490,7 @@ namespace PelteLor
 
         public static void AfterInstall(string installPath, string vstudio80, string vstudio90)
         {
-            string vsExe = Path.Combine(installPath, "Bin");
+            string installBin = Path.Combine(installPath, "Bin");
             Object obdelixFMObj = null;
             // throwOnError is true, so an unregistered ProgID raises here and aborts the install
             // before anything is written.
@@ -734,7 +734,7 @@ namespace PelteLor
                             // Only the project wizard file gets %INSTALLPATH%, replaced with the
                             // install folder's Bin path.
                             if (module != "")
-                                RenderFile(module, Path.Combine(path, "ADXIEModuleWiz.vsz"), new string[] { "%INSTALLPATH%" }, new string[] { vsExe });
+                                RenderFile(module, Path.Combine(path, "ADXIEModuleWiz.vsz"), new string[] { "%INSTALLPATH%" }, new string[] { installBin });
                             string vsdir = Convert.ToString(obdelixFMObj.GetType().InvokeMember("GetProjectData", BindingFlags.InvokeMethod, null, obdelixFMObj, new Object[] { (int)ADXIEProjectTypes.VSDir, 0 }));
                             if (vsdir != "")
                             {
@@ -1462,8 +1462,8 @@ namespace PelteLor
         
         private static void AssemblyRegistration(string installPath, string assemblyName)
         {
-            string vsExe = Path.Combine(installPath, "Bin");
-            Assembly asm = Assembly.LoadFrom(Path.Combine(vsExe, assemblyName + ".dll"));
+            string installBin = Path.Combine(installPath, "Bin");
+            Assembly asm = Assembly.LoadFrom(Path.Combine(installBin, assemblyName + ".dll"));
             if (asm != null)
             {
                 // COM registration and type library export happen only when the assembly is not
@@ -1490,7 +1490,7 @@ namespace PelteLor
                         RegisterTypeLib(iblTypeLib, exp.TLBName, Path.GetDirectoryName(exp.TLBName));
                 }
 
-                GACInstall.AddAssemblyToCache(Path.Combine(vsExe, assemblyName + ".dll"), Path.Combine(vsExe, assemblyName + ".dll"));
+                GACInstall.AddAssemblyToCache(Path.Combine(installBin, assemblyName + ".dll"), Path.Combine(installBin, assemblyName + ".dll"));
 
                 // Creates an empty marker key named after the assembly's full name under the
                 // installed-products path; disposing it writes nothing further.

@@ -216,18 +216,18 @@ namespace ObroVik.IE.Wizard
 				throw new Exception("ObroVik library is not activated!");
 			}
 			////---------------------------------------------
-			string regData = String.Empty;
+			string vsVersions = String.Empty;
 
 
 			//--------------------
 			if(NativeMethods.CompareADXStrings(Context.Parameters["VStudio8.0"], "1")) 
 			{
-				// regData collects the chosen versions joined by ';'. For example, both boxes
+				// vsVersions collects the chosen versions joined by ';'. For example, both boxes
 				// ticked gives "8.0;9.0".
-				if (regData != String.Empty)
-					regData += ";";
+				if (vsVersions != String.Empty)
+					vsVersions += ";";
 				
-				regData += "8.0";
+				vsVersions += "8.0";
 				
 				// The product key holds one flag value per chosen Visual Studio. AfterUninstall
 				// and AfterRollback delete the whole key.
@@ -243,10 +243,10 @@ namespace ObroVik.IE.Wizard
 			//--------------------
 			if (NativeMethods.CompareADXStrings(Context.Parameters["VStudio9.0"], "1")) 
 			{
-				if (regData != String.Empty)
-					regData += ";";
+				if (vsVersions != String.Empty)
+					vsVersions += ";";
 				
-				regData += "9.0";
+				vsVersions += "9.0";
 				
 				using (OBDELIXRegistry regKey = OBDELIXRegistry.LocalMachine.CreateKey("SOFTWARE\\ObroVik\\InstalledProducts\\ObroVik 2009 .NET for Internet Explorer\\"))
 				{
@@ -272,11 +272,11 @@ namespace ObroVik.IE.Wizard
 			string wizItemDataBarVSZ = String.Empty;
 
 			//studies VS versions
-			if (regData != String.Empty) 
+			if (vsVersions != String.Empty) 
 			{
 				// Each entry must match a Software\Microsoft\VisualStudio subkey name, because
 				// CheckInstalledVSVersion looks it up that way.
-				string[] arrVSVersions = regData.Split(';');
+				string[] arrVSVersions = vsVersions.Split(';');
 
 				//------------------------------------------------------------
 				//Check if Visual Studio is installed
@@ -654,11 +654,11 @@ namespace ObroVik.IE.Wizard
 
 			// The list comes from the registry, not from the install-time choices. It is in
 			// ascending order, for example "7.1;8.0".
-			string vsDirVS = GetInstalledVSVersions();
+			string vsVersions = GetInstalledVSVersions();
 
-			if (vsDirVS != String.Empty)
+			if (vsVersions != String.Empty)
 			{
-				string[] arrVSVersions = vsDirVS.Split(';');
+				string[] arrVSVersions = vsVersions.Split(';');
 
 				//------------------------------------------------------------
 				//Check if Visual Studio is installed
@@ -977,7 +977,7 @@ namespace ObroVik.IE.Wizard
 			// template and value are paired by index and the loop runs over value, so template
 			// must be at least as long as value.
 			FileStream fileStream = null;
-			StreamWriter vcStreamName = null;
+			StreamWriter renderWriter = null;
 
 			if (data != String.Empty)
 			{
@@ -995,18 +995,18 @@ namespace ObroVik.IE.Wizard
 				
 				if (fileStream != null)
 				{
-					vcStreamName = new StreamWriter(fileStream);
-					if (vcStreamName != null)
+					renderWriter = new StreamWriter(fileStream);
+					if (renderWriter != null)
 					{
 						// ';' separates lines in the generator's data, for example "x;y" becomes
 						// two lines. A literal ';' therefore cannot appear inside a line.
 						string[] vsdirData = data.Split(';');
 						for (int i = 0; i < vsdirData.Length; i++) 
 						{
-							vcStreamName.WriteLine(vsdirData[i]);
+							renderWriter.WriteLine(vsdirData[i]);
 						}
 						
-						vcStreamName.Close();
+						renderWriter.Close();
 					}
 
 					fileStream.Close(); 

@@ -40,8 +40,7 @@ namespace ObroVik.RegAddin
 		{
 			try 
 			{
-				string strIPAddress = (Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString());
-				return strIPAddress;
+				return Dns.GetHostEntry(Dns.GetHostName()).AddressList[0].ToString();
 			} 
 			catch 
 			{
@@ -483,8 +482,7 @@ namespace ObroVik.RegAddin
 			
 			try 
 			{
-				string strStackTrace =  EnhancedStackTrace(objException); 
-				sbReport.Append(strStackTrace);
+				sbReport.Append(EnhancedStackTrace(objException));
 			} 
 			catch (System.Exception objException2) 
 			{ 
@@ -502,8 +500,7 @@ namespace ObroVik.RegAddin
 
 			sbDetails.Append ("Detailed technical information follows: " + Environment.NewLine);
 			sbDetails.Append ("---" + Environment.NewLine);
-			string strExceptionString = ExceptionToString(objException);
-			sbDetails.Append(strExceptionString);
+			sbDetails.Append(ExceptionToString(objException));
 
 			return sbDetails.ToString();    
 		}
@@ -526,7 +523,6 @@ namespace ObroVik.RegAddin
 			                                          UserErrorDefaultButton defaultButton)	
 		{
 			DialogResult objResult = DialogResult.None;
-			MessageBoxIcon objIcon;
 
 			ProcessStrings(ref strWhatHappened, ref strWhereHappened, ref strMoreDetails);
 
@@ -536,8 +532,7 @@ namespace ObroVik.RegAddin
 			else if (defaultButton == UserErrorDefaultButton.Button3)
 				objDefaultButton = MessageBoxDefaultButton.Button3;
 
-			objIcon = icon;
-			switch(objIcon)
+			switch(icon)
 			{
 				case MessageBoxIcon.Hand:
 					objResult = MessageBox.Show(strWhatHappened + "\n\r" + strMoreDetails, strWhereHappened, 

@@ -32,8 +32,7 @@ namespace ObroVik.RegAddin
 		/// </summary>
 		object ITypeLibExporterNotifySink.ResolveRef(Assembly asm)
 		{
-			ITypeLib objIT = new TypelibExporter(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tlbFullName), asm.GetName().Name + ".tlb")).ExportAssembly(asm);
-			return objIT;
+			return new TypelibExporter(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(tlbFullName), asm.GetName().Name + ".tlb")).ExportAssembly(asm);
 		}
 
 		/// <summary>

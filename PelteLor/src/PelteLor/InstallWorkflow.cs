@@ -1247,8 +1247,7 @@ namespace PelteLor
                         // Returns the ItemTemplatesDir value for the project-type GUID, or empty
                         // when the key or value is missing. Callers treat empty as "language not
                         // installed".
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
                     }
                 }
             }
@@ -1265,8 +1264,7 @@ namespace PelteLor
                 {
                     if (vsKey.CurrentKey != null)
                     {
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
                     }
                 }
             }
@@ -1283,8 +1281,7 @@ namespace PelteLor
                 {
                     if (vsKey.CurrentKey != null)
                     {
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
                     }
                 }
             }
@@ -1301,8 +1298,7 @@ namespace PelteLor
                 {
                     if (vsKey.CurrentKey != null)
                     {
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
                     }
                 }
             }
@@ -1319,8 +1315,7 @@ namespace PelteLor
                 {
                     if (vsKey.CurrentKey != null)
                     {
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ItemTemplatesDir", "");
                     }
                 }
             }
@@ -1338,8 +1333,7 @@ namespace PelteLor
                     if (vsKey.CurrentKey != null)
                     {
                         // Same lookup as the item path but reads ProjectTemplatesDir.
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ProjectTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ProjectTemplatesDir", "");
                     }
                 }
             }
@@ -1356,8 +1350,7 @@ namespace PelteLor
                 {
                     if (vsKey.CurrentKey != null)
                     {
-                        string vsRootPath = (string)vsKey.CurrentKey.GetValue("ProjectTemplatesDir", "");
-                        return vsRootPath;
+                        return (string)vsKey.CurrentKey.GetValue("ProjectTemplatesDir", "");
                     }
                 }
             }
